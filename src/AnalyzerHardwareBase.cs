@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Windows.Forms;
 using System.Drawing.Text;
 using Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses;
-using Agilent.BRARENIA.SPT.SPTTools;
 using Agilent.BRARENIA.SPT.SerialProtocolSuite;
 using AGTMSGSLib;
 using AGTRESOURCEMANAGERLib;

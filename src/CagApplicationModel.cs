@@ -4,11 +4,8 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml;
 using Agilent.BRARENIA.SPT.Tools;
-using Agilent.BRARENIA.SPT.Tools.Exceptions;
 using AgtAnalyzerLib;
 using AgtSession;
-using AgtMsgsLib;
-using AgtSPTControlLib;
 
 namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 	/// <summary>

@@ -6,8 +6,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using AgtAnalyzerLib;
 using Agilent.BRARENIA.SPT.Tools;
-using Agilent.BRARENIA.SPT.Tools.Exceptions;
-using Agilent.BRARENIA.SPT.Tools.Analyzer;
 using System.Resources;
 
 namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
-using Agilent.BRARENIA.SPT.SerialProtocolSuite.Logging;
 using Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses;
 
 namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
@@ -31,7 +30,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		public CagColumn(string protocolName, int level, string fieldName, DisplayTypes displayFormat)
 		{
 			m_ProtocolName = protocolName;
-			m_PortCollectionModel = Logging.CagApplicationMgr.GetInstance().ApplicationModel.PortCollectionModel;
+			m_PortCollectionModel = CagApplicationMgr.GetInstance().ApplicationModel.PortCollectionModel;
 
 			decodeFieldMap.GetList(level, true).Add(new CagDecodeField(fieldName, displayFormat));
 			m_AllSources = true;
@@ -50,7 +49,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		/// </summary>
 		public CagColumn()
 		{
-			m_PortCollectionModel = Logging.CagApplicationMgr.GetInstance().ApplicationModel.PortCollectionModel;
+			m_PortCollectionModel = CagApplicationMgr.GetInstance().ApplicationModel.PortCollectionModel;
 			m_AllSources = true;
 		}
 
@@ -58,7 +57,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		public CagColumn(string protocolName)
 		{
 			m_ProtocolName = protocolName;
-			m_PortCollectionModel = Logging.CagApplicationMgr.GetInstance().ApplicationModel.PortCollectionModel;
+			m_PortCollectionModel = CagApplicationMgr.GetInstance().ApplicationModel.PortCollectionModel;
 			m_AllSources = true;
 		}
 		
@@ -75,7 +74,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		public CagColumn(string ProtocolName, XmlNode CagColumnNode)
 		{
 			m_ProtocolName = ProtocolName;
-			m_PortCollectionModel = Logging.CagApplicationMgr.GetInstance().ApplicationModel.PortCollectionModel;
+			m_PortCollectionModel = CagApplicationMgr.GetInstance().ApplicationModel.PortCollectionModel;
 
 			decodeFieldMap.FromXml(CagColumnNode);
 
@@ -152,7 +151,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			bool tempChan_A, tempChan_B;
 
 			m_ProtocolName = ProtocolName;
-			m_PortCollectionModel = Logging.CagApplicationMgr.GetInstance().ApplicationModel.PortCollectionModel;
+			m_PortCollectionModel = CagApplicationMgr.GetInstance().ApplicationModel.PortCollectionModel;
 
 			decodeFieldMap.FromXml(CagColumnNode);
 

@@ -3,7 +3,6 @@ using System.Xml;
 
 using Agilent.BRARENIA.SPT.Tools;
 
-using Agilent.BRARENIA.SPT.SerialProtocolSuite.Application;
 
 namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using Agilent.BRARENIA.SPT.Tools;
-using Agilent.DisplayPortTestTools.SPS.BRARENIAInterface;
 
 using AgtAnalyzerLib;
-using AgtMsgsLib;
 
 namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 {

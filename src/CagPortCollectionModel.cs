@@ -5,7 +5,6 @@ using System.IO;
 using System.Xml.XPath;
 
 using Agilent.BRARENIA.SPT.Tools;
-using Agilent.BRARENIA.SPT.SerialProtocolSuite.TextResources;
 
 using AgtAnalyzerLib;
 

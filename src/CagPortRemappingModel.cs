@@ -5,7 +5,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Agilent.BRARENIA.SPT.Tools;
 using AgtAnalyzerLib;
-using Agilent.BRARENIA.SPT.SerialProtocolSuite.Utilities;
 namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 {
 	/// <summary>

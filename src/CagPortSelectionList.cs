@@ -1,16 +1,7 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
-using Agilent.BRARENIA.SPT.SerialProtocolSuite.Record;
-using Agilent.BRARENIA.SPT.SerialProtocolSuite.Generation;
-using Agilent.BRARENIA.SPT.SerialProtocolSuite.Utilities;
-using Agilent.BRARENIA.SPT.SerialProtocolSuite.Reporting;
-using Agilent.BRARENIA.SPT.SerialProtocolSuite.Trigger;
 using Agilent.BRARENIA.SPT.Tools;
-using Agilent.MPG.SPT.CAG;
-using Agilent.MPG.SPT.GUI;
-using Agilent.BRARENIA.SPT.SerialProtocolSuite.Configuration;
-using Agilent.MMD.CAG;
 
 namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 {

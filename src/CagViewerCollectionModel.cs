@@ -3,12 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.Xml;
 
-using DND;
-using Agilent.OpenLAB.Session;
 
-using Agilent.LogicAnalyzer.SessionAccess;
-using Agilent.LogicAnalyzer.Application;
-using Agilent.LogicAnalyzer.UI;
 
 using Agilent.BRARENIA.SPT.Tools;
 

@@ -7,9 +7,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 	using System.Runtime.InteropServices;
 	using System.Windows.Forms;
 	using System.Xml;
-	using Agilent.BRARENIA.SPT.Common;
 	using Agilent.BRARENIA.SPT.Tools;
-	using Agilent.BRARENIA.SPT.SerialProtocolSuite.Common;
 	using Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses;
 
 	/// <summary>

@@ -417,7 +417,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
 				// Display modes other than the two handled below write nothing, so the cell comes
 				// back empty.
-				if (m_ViewerModel.GlobalViewerPreferencesModel.SummaryColumnDisplayMode == eSummaryColumnDisplayModes.SingleRow)
+				if (m_ViewerModel.GlobalViewerPreferencesModel.SummaryColumnDisplayMode == eSummaryColumnDisplayModes.SingleLineCommaSeparated)
 				{
 					if ( m_ViewerModel.GlobalViewerPreferencesModel.PrependSummaryColumnsWithFieldName || FieldsDifferAcrossLevels)
 					{
