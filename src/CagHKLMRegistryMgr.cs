@@ -111,13 +111,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
     //======================================================================
     public void WriteObjectToRegistry(String KeyName, Object KeyValue)     
     { 
-      CagRegistryUtil.WriteObjectToRegistry (Microsoft.Win32.Registry.CurrentUser , m_RootRegistryKey, KeyName, KeyValue);
+      CagRegistryUtil.WriteObjectToRegistry (Microsoft.Win32.Registry.LocalMachine , m_RootRegistryKey, KeyName, KeyValue);
     }
 
     //======================================================================
     public void WriteObjectToRegistry (String SubKey, String KeyName, Object KeyValue)     
     { 
-      CagRegistryUtil.WriteObjectToRegistry(Microsoft.Win32.Registry.CurrentUser , m_RootRegistryKey + SubKey, KeyName, KeyValue);
+      CagRegistryUtil.WriteObjectToRegistry(Microsoft.Win32.Registry.LocalMachine , m_RootRegistryKey + SubKey, KeyName, KeyValue);
     }
 
     //======================================================================
@@ -135,13 +135,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
     //======================================================================
     public String[] GetValueNames()
     {
-      return CagRegistryUtil.GetValueNames (Microsoft.Win32.Registry.CurrentUser , m_RootRegistryKey);
+      return CagRegistryUtil.GetValueNames (Microsoft.Win32.Registry.LocalMachine , m_RootRegistryKey);
     }
 
     //======================================================================
     public String[] GetValueNames(String SubKey)
     {
-      return CagRegistryUtil.GetValueNames (Microsoft.Win32.Registry.CurrentUser , m_RootRegistryKey + SubKey);
+      return CagRegistryUtil.GetValueNames (Microsoft.Win32.Registry.LocalMachine , m_RootRegistryKey + SubKey);
     }
     #endregion
   }

@@ -192,16 +192,16 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             // Each cached wrapper is released only when present, then nulled so the Get methods
             // recreate it on the next call.
             if (PortSelector != null)
-                Marshal.ReleaseComObject(PortSelector);
+                Release(PortSelector);
 
             if (HostManager != null)
-                Marshal.ReleaseComObject(HostManager);
+                Release(HostManager);
 
             if (TestSession != null)
-                Marshal.ReleaseComObject(TestSession);
+                Release(TestSession);
 
             if (ModuleManager != null)
-                Marshal.ReleaseComObject(ModuleManager);
+                Release(ModuleManager);
 
             // These four are cleared before the rest because they come from the session or the
             // ProgID factories rather than from GetInterfaceByName.
@@ -211,46 +211,46 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             ModuleManager = null;
 
             if (TestController != null)
-                Marshal.ReleaseComObject(TestController);
+                Release(TestController);
 
             if (Marker != null)
-                Marshal.ReleaseComObject(Marker);
+                Release(Marker);
 
             if (RecordSet != null)
-                Marshal.ReleaseComObject(RecordSet);
+                Release(RecordSet);
 
             if (RecordSetList != null)
-                Marshal.ReleaseComObject(RecordSetList);
+                Release(RecordSetList);
 
             if (AnalyzerSource != null)
-                Marshal.ReleaseComObject(AnalyzerSource);
+                Release(AnalyzerSource);
 
             if (AnalyzerControl != null)
-                Marshal.ReleaseComObject(AnalyzerControl);
+                Release(AnalyzerControl);
 
             if (Sequence != null)
-                Marshal.ReleaseComObject(Sequence);
+                Release(Sequence);
 
             if (SequenceList != null)
-                Marshal.ReleaseComObject(SequenceList);
+                Release(SequenceList);
 
             if (AnalyzerModule != null)
-                Marshal.ReleaseComObject(AnalyzerModule);
+                Release(AnalyzerModule);
 
             if (SptCommon != null)
-                Marshal.ReleaseComObject(SptCommon);
+                Release(SptCommon);
 
             if (AllStatistics != null)
-                Marshal.ReleaseComObject(AllStatistics);
+                Release(AllStatistics);
 
             if (StatisticsList != null)
-                Marshal.ReleaseComObject(StatisticsList);
+                Release(StatisticsList);
 
             if (PaFcStatistics != null)
-                Marshal.ReleaseComObject(PaFcStatistics);
+                Release(PaFcStatistics);
 
             if (PaPciStatistics != null)
-                Marshal.ReleaseComObject(PaPciStatistics);
+                Release(PaPciStatistics);
             
             TestController       = null;
             Marker = null;
@@ -273,12 +273,51 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 SessionManager.CloseSession(CreateCOMObjects.SESSIONHANDLE);
             else
                 if (SessionManager != null)
-                    Marshal.ReleaseComObject(SessionManager);
+                    Release(SessionManager);
 
             SessionManager = null;
         }
 
         #region Utilities
+
+        /// <summary>
+        /// The ProgID's type on HOST; where COM activation is not there (Mono), the managed class
+        /// that carries that ProgId.
+        /// </summary>
+        internal static Type TypeFromProgID(string progID)
+        {
+            try
+            {
+                return Type.GetTypeFromProgID(progID, HOST, true);
+            }
+            catch (NotImplementedException)
+            {
+                foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (assembly.IsDynamic)
+                        continue;
+                    foreach (Type type in assembly.GetExportedTypes())
+                        foreach (ProgIdAttribute attribute in type.GetCustomAttributes(typeof(ProgIdAttribute), false))
+                            if (attribute.Value == progID)
+                                return type;
+                }
+                throw new COMException("Class not registered: " + progID);
+            }
+        }
+
+        internal static object WrapperOfType(object o, Type t)
+        {
+            return Marshal.IsComObject(o) ? Marshal.CreateWrapperOfType(o, t) : o;
+        }
+
+        /// <summary>
+        /// Releases a COM object; a managed stand-in has nothing to release.
+        /// </summary>
+        internal static void Release(object o)
+        {
+            if (Marshal.IsComObject(o))
+                Marshal.ReleaseComObject(o);
+        }
 
         /// <summary>
         /// Gets the COM Object corresponding to the Session Manager
@@ -295,11 +334,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 {
                     // The third argument makes an unknown ProgID throw instead of returning null.
                     // HOST selects the machine that hosts the server.
-                    sessionManager = Type.GetTypeFromProgID("Agt.AgtSessionManager", HOST, true);
+                    sessionManager = TypeFromProgID("Agt.AgtSessionManager");
                     object agtSeesionManager = Activator.CreateInstance(sessionManager);
                     // The wrapper is typed to the ProgID's type so the cast to the interop
                     // interface succeeds for a remote object.
-                    SessionManager = (AgtSessionManager)Marshal.CreateWrapperOfType(agtSeesionManager, sessionManager);
+                    SessionManager = (AgtSessionManager)WrapperOfType(agtSeesionManager, sessionManager);
                 }
                 catch (COMException)
                 {
@@ -323,9 +362,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 Type hostManager;
                 try
                 {
-                    hostManager = Type.GetTypeFromProgID("Agt.AgtHostManager", HOST, true);
+                    hostManager = TypeFromProgID("Agt.AgtHostManager");
                     object agtHostManager = Activator.CreateInstance(hostManager);
-                    HostManager = (AgtHostManager)Marshal.CreateWrapperOfType(agtHostManager, hostManager);
+                    HostManager = (AgtHostManager)WrapperOfType(agtHostManager, hostManager);
                 }
                 catch (COMException )
                 {
@@ -576,9 +615,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             {
                 try
                 {
-                    Type moduleManager = Type.GetTypeFromProgID("Agt.AgtModuleManager", HOST, true);
+                    Type moduleManager = TypeFromProgID("Agt.AgtModuleManager");
                     object agtmoduleManager = Activator.CreateInstance(moduleManager);
-                    ModuleManager = (AgtModuleManager)Marshal.CreateWrapperOfType(agtmoduleManager, moduleManager);
+                    ModuleManager = (AgtModuleManager)WrapperOfType(agtmoduleManager, moduleManager);
                 }
                 catch (COMException)
                 {
