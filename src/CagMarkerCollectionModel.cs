@@ -566,17 +566,16 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
 				if((arrBefore.Count > 0) && (placedMarker == null))
 				{
-					// Descendant sorts earliest MarkerTime first under this comparer, so the first
-					// Before candidate is the earliest one; the sort also reorders arrBefore in
-					// place.
+					// Descendant sorts latest MarkerTime first, so the first Before candidate is
+					// the nearest one; the sort also reorders arrBefore in place.
 					placedMarker = GetTopMarker(arrBefore, SortDirection.Descendant);
 					placedMarkerType = MarkerPositionEnum.Before;
 				}
 
 				if((arrAfter.Count > 0) && (placedMarker == null))
 				{
-					// Asc sorts latest MarkerTime first under this comparer, so the first After
-					// candidate is the latest one.
+					// Asc sorts earliest MarkerTime first, so the first After candidate is the
+					// nearest one.
 					placedMarker = GetTopMarker(arrAfter, SortDirection.Asc);
 					placedMarkerType = MarkerPositionEnum.After;
 				}
@@ -1052,14 +1051,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			// descendant is found by swapping the left and right parameters
 			if (m_direction == SortDirection.Asc)
 			{
-				// With Asc the comparison is right-to-left, so Asc puts later MarkerTime first and
-				// Descendant puts earlier first; the Asc/Descendant callers above rely on this
-				// exact behaviour, so flipping it changes which Before/After marker is picked.
-				return right.MarkerTime.CompareTo(left.MarkerTime);
+				return left.MarkerTime.CompareTo(right.MarkerTime);
 			}
 			else
 			{
-				return left.MarkerTime.CompareTo(right.MarkerTime);
+				return right.MarkerTime.CompareTo(left.MarkerTime);
 			}
 		}
 	}

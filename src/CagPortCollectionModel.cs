@@ -503,11 +503,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		public void AcquireSessionPorts()
 		{
 			// Reset before the COM call fills them, so a failed call does not leave earlier
-			// values. AddPort below also increments m_SessionPortCount.
+			// values. AddPort below also increments m_SessionPortCount, so the listed count is put back.
 			m_SessionPortCount = 0;
 			m_SessionPortHandles = null;
 			
 			((AGTRESOURCEMANAGERLib.IAgtSessionManager)CreateCOMObjects.GetSessionManager()).ListSessionPorts(CreateCOMObjects.SESSIONHANDLE, ref m_SessionPortCount, ref m_SessionPortHandles);
+			int listedCount = m_SessionPortCount;
 			if (m_SessionPortHandles != null)
 			{
 				foreach (int handle in m_SessionPortHandles)
@@ -515,6 +516,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 					AddPort(handle);
 				}
 			}
+			m_SessionPortCount = listedCount;
 	
 			// With session ports present, open capture files are attached as slave files of those
 			// ports. With none, each file becomes a port of its own. COM errors from the file

@@ -969,8 +969,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 							UInt32 tsd0 = BitConverter.ToUInt32(messageBytes as byte[], startOffset);
 							startOffset += 4;
 							Int64 tdelta = ((Int64)tsd1 << 32) | tsd0;
-							// The delta value is returned, not the absolute timestamp tstamp.
-							retVal = tdelta;
+							retVal = tstamp;
 						}
 					}
 					catch(System.Runtime.InteropServices.COMException)

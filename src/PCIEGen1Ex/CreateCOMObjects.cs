@@ -150,13 +150,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 			// ReleaseComObject invalidates the wrapper for every .NET holder of it, so no caller
 			// may keep using these interfaces after this. SptCommon and Msgs are not released or
 			// cleared here.
-			if (PortSelector != null) Marshal.ReleaseComObject(PortSelector);
-			if (SessionManager != null) Marshal.ReleaseComObject(SessionManager);
+			if (PortSelector != null) Communication.CreateCOMObjects.Release(PortSelector);
+			if (SessionManager != null) Communication.CreateCOMObjects.Release(SessionManager);
 
-			if (HostManager != null) Marshal.ReleaseComObject(HostManager);
+			if (HostManager != null) Communication.CreateCOMObjects.Release(HostManager);
 	    
-			if (TestSession != null) Marshal.ReleaseComObject(TestSession);
-			if (ModuleManager != null) Marshal.ReleaseComObject(ModuleManager);
+			if (TestSession != null) Communication.CreateCOMObjects.Release(TestSession);
+			if (ModuleManager != null) Communication.CreateCOMObjects.Release(ModuleManager);
 
 			PortSelector = null;
 			SessionManager = null;
@@ -225,11 +225,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 					// A null HOST resolves the ProgID on the local machine. Any COMException is
 					// swallowed, which leaves the field null and returns null; the next call tries
 					// again.
-					Type type = Type.GetTypeFromProgID("Agt.AgtSessionManager", CreateCOMObjects.HOST, true);
+					Type type = Communication.CreateCOMObjects.TypeFromProgID("Agt.AgtSessionManager");
 				
 					object p = Activator.CreateInstance(type);
 				
-					SessionManager = (AgtSessionManager)Marshal.CreateWrapperOfType(p, type);
+					SessionManager = (AgtSessionManager)Communication.CreateCOMObjects.WrapperOfType(p, type);
 				}
 				catch (System.Runtime.InteropServices.COMException) 
 				{
@@ -248,9 +248,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 			{
 				try 
 				{
-					Type type = Type.GetTypeFromProgID("Agt.AgtHostManager", CreateCOMObjects.HOST, true);
+					Type type = Communication.CreateCOMObjects.TypeFromProgID("Agt.AgtHostManager");
 					object p = Activator.CreateInstance(type);
-					HostManager = (AgtHostManager)Marshal.CreateWrapperOfType(p, type);
+					HostManager = (AgtHostManager)Communication.CreateCOMObjects.WrapperOfType(p, type);
 				}
 				catch (System.Runtime.InteropServices.COMException) 
 				{
@@ -325,9 +325,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 			{
 				try 
 				{
-					Type type = Type.GetTypeFromProgID("Agt.AgtModuleManager", CreateCOMObjects.HOST, true);
+					Type type = Communication.CreateCOMObjects.TypeFromProgID("Agt.AgtModuleManager");
 					object p = Activator.CreateInstance(type);
-					ModuleManager = (AgtModuleManager)Marshal.CreateWrapperOfType(p, type);
+					ModuleManager = (AgtModuleManager)Communication.CreateCOMObjects.WrapperOfType(p, type);
 				}
 				catch (System.Runtime.InteropServices.COMException) 
 				{
