@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Drawing;
 using System.IO;
 using Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication;
 using Microsoft.Win32;
@@ -6,7 +8,7 @@ using Xunit;
 
 namespace Communication.Tests
 {
-	// J36 registry settings, J34 MRU lists, J33 custom colours.
+	// J36 registry settings, J34 MRU lists, J33 custom colours, J13 default channel colours.
 	public class SettingsTests
 	{
 		const string Top = @"Software\CommunicationTests", Key = Top + @"\J36";
@@ -189,6 +191,25 @@ namespace Communication.Tests
 			{
 				model.CustomColors = old;
 			}
+		}
+
+		[Fact]
+		public void KnownChannelsKeepTheirDefaultsAndOthersGetNewColours()
+		{
+			CagPortColorMgr mgr = CagPortColorMgr.GetInstance();
+			Hashtable given = new Hashtable();
+			foreach (string port in new[] { "101", "102", "103", "104", "201", "202", "203", "204" })
+				foreach (string channel in new[] { "/1A", "/1B", "/2A", "/2B" })
+				{
+					Color color = mgr.GetDefaultColor(port + channel);
+					Assert.Equal(color, mgr.GetDefaultColor(port + channel));
+					given.Add(color.ToArgb(), port + channel);
+				}
+			// Any other channel, and any caller of GetUniqColor, takes a colour no one holds yet.
+			given.Add(mgr.GetDefaultColor("Up").ToArgb(), "Up");
+			given.Add(mgr.GetDefaultColor("Up").ToArgb(), "Up again");
+			given.Add(mgr.GetUniqColor().ToArgb(), "unique");
+			Assert.Equal(35, given.Count);
 		}
 	}
 }
