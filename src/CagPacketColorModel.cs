@@ -49,7 +49,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         }
 
         public CagPacketColorModel(string strInternalModelName)
-            : base(strInternalModelName)
+            : base(strInternalModelName.Replace(" ", "_"))
         {
             m_protocolName = strInternalModelName;
             // Both arrays are sized 256 because callers index them with a packet type byte, values
@@ -193,13 +193,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             }
             set
             {
-                // The foreground array is always replaced, and in ColorByField both fields end up
-                // holding the same array instance.
+                // Replaces the array that the current background mode shows.
                 if (m_BackgroundColorType == BackgroundColorTypes.ColorByField)
                 {
                     m_packetColorsBG = value;
                 }
-                m_packetColorsFG = value;
+                else
+                    m_packetColorsFG = value;
                 UpdateObservers(this, new SagPacketColorsChanged());
             }
         }

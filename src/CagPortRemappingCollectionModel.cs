@@ -36,7 +36,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 												base(strInternalModelName)
 		{
 
-			XmlNodeList portRemappingList = CagPortRemappingCollectionNode.SelectNodes("CagPortRemappingModel");
+			XmlNodeList portRemappingList = CagPortRemappingCollectionNode == null ? null : CagPortRemappingCollectionNode.SelectNodes("CagPortRemappingModel");
 			if (portRemappingList != null)
 			{
 				foreach (XmlNode remappingNode in portRemappingList)

@@ -425,6 +425,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			ModelNode = ViewerModelNode.SelectSingleNode("ChannelColorModelFG");
 			Add(new CagChannelColorModelFG("ChannelColorModelFG", m_ProtocolName, ModelNode));
 			Add(new CagMetricsFieldModel("MetricsFieldModel", m_ProtocolName, m_PortCollectionModel, ModelNode));
+			ModelNode = ViewerModelNode.SelectSingleNode("PayloadViewSettingsModel");
 			Add(new CagPayloadViewSettingsModel("PayloadViewSettingsModel", m_ProtocolName, this, ModelNode));
 		}
 

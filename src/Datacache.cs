@@ -21,6 +21,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         private DataCache activeCache;
         private uint maxItemsAllowedPerCache;
         private ArrayList expandedRowsList;
+        private int nextPageKey;
         
         public DataCache ActiveCache
         {
@@ -94,13 +95,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         }
 
         /// <summary>
-        /// Keyed by the current page count. If that key already exists, the page is replaced in
-        /// place. MoveToHead then puts it at the head either way.
+        /// Keyed by a running page number, so a new page never replaces one still held. MoveToHead
+        /// puts it at the head.
         /// </summary>
         public DataCache AddNewDataCache()
         {
             DataCache cache = new DataCache(this.maxItemsAllowedPerCache, this);
-            int count = this.masterCacheList.Count;
+            int count = this.nextPageKey++;
             // false records backward direction on the master, so if the master is full, OnInsert
             // drops its tail page rather than the head.
             this.masterCacheList[count, false] = cache;
@@ -567,7 +568,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         /// </summary>
         private LinkItem NavigateToPreviousNode(LinkItem item, bool navigateToChildRecords)
         {
-            if (item.Previous != null && item.Previous.Expanded && item.Previous.ChildRecords != null)
+            if (!navigateToChildRecords && item.Previous != null && item.Previous.Expanded && item.Previous.ChildRecords != null)
             {
                 item = NavigateToPreviousNode(item.Previous.ChildRecords.TailLink, true);
                 if (item.Expanded && item.ChildRecords != null)

@@ -356,7 +356,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			if(cacheCollection.Contains(sourceID))
 			{
 				DataCache cache = cacheCollection.ActiveCache;
-				cache.SetReferencePoint(sourceID);
+				bRet = cache.SetReferencePoint(sourceID);
 				PopulateVirtualTreeCache(cache.ReferencePoint, true, maxVisible, true, cache);
 				cache.MoveReferencePoint(displacement, false);
 				DecodedPacket pkt = cache[cache.ReferencePoint] as DecodedPacket;

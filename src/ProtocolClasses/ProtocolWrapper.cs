@@ -299,6 +299,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses
 			{
 				ArrayList rows = Rows(ActiveSources(), nLevel);
 				int before = 0, upTo = 0;
+				// An anchor record that is not at the time (a thumb move keeps the old row's) anchors on the time alone.
+				if (Array.TrueForAll(rows.ToArray(), r => ((Rec)r).Src != src || ((Rec)r).Nr != nr || ((Rec)r).Time != nTime))
+					src = -1;
 				foreach (Rec r in rows)
 				{
 					int c = r.Compare(nTime, src, nr);
