@@ -38,9 +38,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 if (dlg.ShowDialog(Form.ActiveForm) == DialogResult.OK)
                 {
                     // The dialog picks a file, and the folder that holds it becomes the plug-in
-                    // folder. For example, picking C:\X\Protocols\a.dll gives C:\X\Protocols.
+                    // folder. For example, picking C:\X\Protocols\a.dll gives C:\X\Protocols, and
+                    // the registry keeps C:\X, the folder that "\Protocols" is appended to.
                     protdir = Directory.GetParent(dlg.FileName).FullName;
-                    CagHKLMRegistryMgr.GetInstance().WriteToRegistry(ANALYZER_SUBKEY, "ProtocolDirectory", protdir);
+                    CagHKLMRegistryMgr.GetInstance().WriteToRegistry(ANALYZER_SUBKEY, "ProtocolDirectory", Directory.GetParent(protdir).FullName);
                 }
                 else
                 {

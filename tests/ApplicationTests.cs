@@ -29,6 +29,40 @@ namespace Communication.Tests
 			CagPluginMgr.GetInstance();
 		}
 
+		/// <summary>
+		/// Runs the call under Xvfb, answering each dialog it shows: a file dialog gets fileName and Open, any other
+		/// window is closed. Returns the dialogs' titles.
+		/// </summary>
+		public static string[] AnsweringDialogs(Action call, string fileName = null)
+		{
+			ArrayList titles = new ArrayList();
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (System.Windows.Forms.Form form in new ArrayList(System.Windows.Forms.Application.OpenForms))
+				{
+					titles.Add(form.Text);
+					System.Windows.Forms.Button open = null;
+					foreach (System.Windows.Forms.Control control in form.Controls)
+					{
+						if (control is System.Windows.Forms.Button && control.Text == "Open")
+							open = (System.Windows.Forms.Button)control;
+						else if (control.GetType() == typeof(System.Windows.Forms.ComboBox) && control.Text == "")
+							control.Text = fileName;
+					}
+					if (open != null && fileName != null)
+						open.PerformClick();
+					else
+						form.Close();
+				}
+			};
+			timer.Start();
+			try { call(); }
+			finally { timer.Dispose(); }
+			return (string[])titles.ToArray(typeof(string));
+		}
+
 		/// <summary>A fresh analyzer with one session, the plug-ins, and the application model started on it.</summary>
 		public static CagApplicationModel Start(out int session, Action<int> setUp = null)
 		{

@@ -52,6 +52,34 @@ namespace Communication.Tests
 		}
 
 		[Fact]
+		public void ProtocolFolderChosenInTheDialogIsFoundAtTheNextStart()
+		{
+			TestHost.InstallPlugins();
+			const string key = @"\Applications\ProtocolAnalyzer";
+			CagHKLMRegistryMgr registry = CagHKLMRegistryMgr.GetInstance();
+			string installed = registry.ReadFromRegistry(key, "ProtocolDirectory", "");
+			FieldInfo instance = typeof(CagProtocolMgr).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+			object loaded = instance.GetValue(null);
+			try
+			{
+				registry.WriteToRegistry(key, "ProtocolDirectory", System.IO.Path.Combine(installed, "moved"));
+				instance.SetValue(null, null);
+				string chosen = System.IO.Path.Combine(installed, "Protocols", "PciExpressProtocol.dll");
+				Assert.Equal(new[] { "Choose directory containing protocol classes..." }, TestHost.AnsweringDialogs(() => CagProtocolMgr.GetInstance(), chosen));
+				Assert.NotNull(CagProtocolMgr.GetInstance().GetProtocol("PCI Express"));
+
+				instance.SetValue(null, null);
+				Assert.Empty(TestHost.AnsweringDialogs(() => CagProtocolMgr.GetInstance()));
+				Assert.NotNull(CagProtocolMgr.GetInstance().GetProtocol("PCI Express"));
+			}
+			finally
+			{
+				registry.WriteToRegistry(key, "ProtocolDirectory", installed);
+				instance.SetValue(null, loaded);
+			}
+		}
+
+		[Fact]
 		public void PluginDecodesEachFieldOfItsLayout()
 		{
 			DecodedPacket dp = Decode(new byte[] { 0x40, 0x11, 0x00, 0x02, 0x00, 0x00, 0x10, 0x08, 0xCA, 0xFE }, false);

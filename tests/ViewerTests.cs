@@ -230,6 +230,25 @@ namespace Communication.Tests
 		}
 
 		[Fact]
+		public void ReadOnlyAndFactoryLayoutFilesAreRefused()
+		{
+			CagViewerModel viewer = ViewerHost.Start(1).ViewerCollectionModel.GetViewerModel("Packet-1");
+			viewer.SavePropertiesToFile(m_File, true, true, true, true, true);
+			string saved = File.ReadAllText(m_File);
+			Change(viewer, CagGlobalViewerPreferencesModel.TextSizes.Larger);
+
+			File.SetAttributes(m_File, FileAttributes.ReadOnly);
+			Assert.Equal(new[] { "Save As" }, TestHost.AnsweringDialogs(() => viewer.SavePropertiesToFile(m_File, true, true, true, true, true)));
+			Assert.Equal(saved, File.ReadAllText(m_File));
+
+			File.SetAttributes(m_File, FileAttributes.Normal);
+			saved = saved.Replace("</ApplicationProperties>", "<FactoryDefault /></ApplicationProperties>");
+			File.WriteAllText(m_File, saved);
+			Assert.Equal(new[] { "Save As" }, TestHost.AnsweringDialogs(() => viewer.SavePropertiesToFile(m_File, true, true, true, true, true)));
+			Assert.Equal(saved, File.ReadAllText(m_File));
+		}
+
+		[Fact]
 		public void NewViewersTakeTheUserLayoutElseTheFactoryOne()
 		{
 			CagApplicationModel app = ViewerHost.Start(1);
