@@ -183,11 +183,12 @@ namespace AgtAnalyzerLib
 			return source.Handle;
 		}
 
-		/// <summary>Takes the port out of the session's port list (no event); the port itself stays.</summary>
+		/// <summary>Takes the port out of the session's port list and the port group (no event); the port itself stays.</summary>
 		public static void RemovePort(int session, int port)
 		{
 			Source(port);
 			Session(session).Ports.Remove(port);
+			S.PortGroup.Remove(port);
 		}
 
 		/// <summary>Opens a capture file as a source; a slave file's name ends "_MMM_P".</summary>
