@@ -58,20 +58,14 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		/// </summary>
 		public void Activate(CagModelBase model)
 		{
-			RunStage(model, 0);
-			RunStage(model, 1);
-			RunStage(model, 2);
+			RunStage(model, delegate(CagModelBase m) { m.CreateIndependentModelData(); });
+			RunStage(model, delegate(CagModelBase m) { m.CreateDependentModelData(); });
+			RunStage(model, delegate(CagModelBase m) { m.LinkModelObservers(); });
 		}
 
-		// 0: CreateIndependentModelData, 1: CreateDependentModelData, 2: LinkModelObservers.
-		private void RunStage(CagModelBase model, int stage)
+		private void RunStage(CagModelBase model, Action<CagModelBase> stage)
 		{
-			if (stage == 0)
-				model.CreateIndependentModelData();
-			else if (stage == 1)
-				model.CreateDependentModelData();
-			else
-				model.LinkModelObservers();
+			stage(model);
 			foreach (CagModelBase child in model.ChildrenModels.ToArray())
 			{
 				RunStage(child, stage);
