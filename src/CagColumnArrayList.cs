@@ -133,10 +133,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 								int sourceHandle = ((CagPortModel)portModelList[startIndex + i]).SourceHandle;
 								CagColumn newCagColumn = new CagColumn(tempCagColumn);
 								newCagColumn.SetDistributedChannelSelection(ProtocolName, sourceHandle, true, false);
+								newCagColumn.DistributionIndex = tempCagColumn.DistributionIndex + 2 * i + 1;
 								this.Insert(index + 2 * i + 1, newCagColumn);
 
 								newCagColumn = new CagColumn(tempCagColumn);
 								newCagColumn.SetDistributedChannelSelection(ProtocolName, sourceHandle, false, true);
+								newCagColumn.DistributionIndex = tempCagColumn.DistributionIndex + 2 * i + 2;
 								this.Insert(index + 2 * i + 2, newCagColumn);
 							}
 						}
@@ -147,8 +149,16 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 								int sourceHandle = ((CagPortModel) portModelList[startIndex + i]).SourceHandle;
 								CagColumn newCagColumn = new CagColumn(tempCagColumn);
 								newCagColumn.SetDistributedChannelSelection(ProtocolName, sourceHandle, true, true);
+								newCagColumn.DistributionIndex = tempCagColumn.DistributionIndex + i + 1;
 								this.Insert(index + i + 1, newCagColumn);
 							}
+						}
+
+						// Every column of the widened distribution now spans the present ports.
+						foreach (CagColumn cagColumn in this)
+						{
+							if (cagColumn.DistributionID == tempCagColumn.DistributionID)
+								cagColumn.NumPortsInDistribution = numPorts;
 						}
 					}
 				}

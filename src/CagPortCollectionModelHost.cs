@@ -12,7 +12,25 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			AgtSession.AgtPortSelector portSelector = CreateCOMObjects.GetPortSelector();
 			portSelector.PortAdded += new AgtHandleEventHandler(PortSelector_PortAdded);
 			portSelector.PortRemoved += new AgtHandleEventHandler(PortSelector_PortRemoved);
-			CreateCOMObjects.GetAnalyzerSource().DataReady += new AgtHandleEventHandler(UpdateSynchronousObservers);
+			CreateCOMObjects.GetAnalyzerSource().DataReady += new AgtHandleEventHandler(AnalyzerSource_DataReady);
+		}
+
+		/// <summary>
+		/// A source has new data: its model, or the slave file's own model, re-reads its times and
+		/// stats before observers are updated.
+		/// </summary>
+		public void AnalyzerSource_DataReady(int SourceHandle)
+		{
+			CagPortModel portModel = GetPortModel(SourceHandle);
+			if (portModel != null && portModel.SourceHandle != SourceHandle)
+			{
+				portModel = portModel.SlaveFilePort;
+			}
+			if (portModel != null)
+			{
+				portModel.ObtainSourceTimes();
+			}
+			UpdateSynchronousObservers(SourceHandle);
 		}
 
 		/// <summary>

@@ -1109,7 +1109,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 					{
 						sub_node = unique_node.SelectSingleNode("PacketColorCollectionModel");
 						if (sub_node != null)
+						{
+							pccm.GetPacketColorModel(ProtocolName_p);
 							pccm.ReadFromXML(sub_node);
+						}
 					}
 
 					if (ccm != null)

@@ -281,14 +281,14 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         #region Utilities
 
         /// <summary>
-        /// The ProgID's type on HOST; where COM activation is not there (Mono), the managed class
-        /// that carries that ProgId.
+        /// The ProgID's type on the host given; where COM activation is not there (Mono), the
+        /// managed class that carries that ProgId.
         /// </summary>
-        internal static Type TypeFromProgID(string progID)
+        internal static Type TypeFromProgID(string progID, string host)
         {
             try
             {
-                return Type.GetTypeFromProgID(progID, HOST, true);
+                return Type.GetTypeFromProgID(progID, host, true);
             }
             catch (NotImplementedException)
             {
@@ -334,7 +334,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 {
                     // The third argument makes an unknown ProgID throw instead of returning null.
                     // HOST selects the machine that hosts the server.
-                    sessionManager = TypeFromProgID("Agt.AgtSessionManager");
+                    sessionManager = TypeFromProgID("Agt.AgtSessionManager", HOST);
                     object agtSeesionManager = Activator.CreateInstance(sessionManager);
                     // The wrapper is typed to the ProgID's type so the cast to the interop
                     // interface succeeds for a remote object.
@@ -362,7 +362,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 Type hostManager;
                 try
                 {
-                    hostManager = TypeFromProgID("Agt.AgtHostManager");
+                    hostManager = TypeFromProgID("Agt.AgtHostManager", HOST);
                     object agtHostManager = Activator.CreateInstance(hostManager);
                     HostManager = (AgtHostManager)WrapperOfType(agtHostManager, hostManager);
                 }
@@ -615,7 +615,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             {
                 try
                 {
-                    Type moduleManager = TypeFromProgID("Agt.AgtModuleManager");
+                    Type moduleManager = TypeFromProgID("Agt.AgtModuleManager", HOST);
                     object agtmoduleManager = Activator.CreateInstance(moduleManager);
                     ModuleManager = (AgtModuleManager)WrapperOfType(agtmoduleManager, moduleManager);
                 }

@@ -644,7 +644,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     {
                         timeStampDelta = ((DecodedPacket)indexItem.Previous.Item).Timestamp;
                     }
-                    TreeRow treeRow = TreeRow.NewTreeRow((SourceID)this.m_linkToKey[indexItem], (DecodedPacket)indexItem.Item, indexItem.TransactionLevel, indexItem.Expanded, timeStampDelta);
+                    TreeRow treeRow = TreeRow.NewTreeRow((SourceID)this.m_linkToKey[indexItem], (DecodedPacket)indexItem.Item, ((SourceID)this.m_linkToKey[indexItem]).TransactionLevel, indexItem.Expanded, timeStampDelta);
                     visibleRows.Add(treeRow);
                 }
             }
@@ -678,8 +678,6 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 if (currItem != null)
                 {
                     link = (SourceID)this.m_linkToKey[currItem];
-                    // TransactionLevel comes from the SourceID here, while GetTreeRows and
-                    // GetChildList take it from the LinkItem.
                     TreeRow treeRow = TreeRow.NewTreeRow(link, (DecodedPacket)currItem.Item, link.TransactionLevel, currItem.Expanded, timeStampDelta);
                     visibleRows.Add(treeRow);
                 }
@@ -954,7 +952,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     {
                         timeStampDelta = ((DecodedPacket)indexItem.Previous.Item).Timestamp;
                     }
-                    TreeRow treeRow = TreeRow.NewTreeRow((SourceID)this.m_linkToKey[indexItem], (DecodedPacket)indexItem.Item, indexItem.TransactionLevel, indexItem.Expanded, timeStampDelta);
+                    TreeRow treeRow = TreeRow.NewTreeRow((SourceID)this.m_linkToKey[indexItem], (DecodedPacket)indexItem.Item, ((SourceID)this.m_linkToKey[indexItem]).TransactionLevel, indexItem.Expanded, timeStampDelta);
                     array.Add(treeRow);
                 }
                 index++;

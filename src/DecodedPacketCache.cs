@@ -124,6 +124,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     ListEntry e;			
                     if(value != null)
                     {
+                        // A held key's entry is unlinked first, so the key is set anew at Top.
+                        if(PacketHash[key] != null)
+                            Remove(key);
                         // Eviction starts once more than 1000 entries are linked, so with
                         // AutoDelete on, the cache settles at 1001: inserting into a full cache
                         // drops the least recently used entry at Bottom and reuses its object for

@@ -849,7 +849,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				SourceID startSid = (SourceID)allLevelVisibleRows[0];
 				int pageSize = arrList.Count;
 				allLevelVisibleRows.Clear();
-				retVal = cache.GetAllVisibleSourceID(startSid, pageSize, allLevelVisibleRows);
+				cache.GetAllVisibleSourceID(startSid, pageSize, allLevelVisibleRows);
 			}
 		}
 		return retVal;

@@ -30,7 +30,8 @@ namespace Communication.Tests
 		[Fact]
 		public void PacketColoursByTypeFollowTheBackgroundMode()
 		{
-			CagPacketColorCollectionModel collection = Viewer(1).PacketColorCollectionModel;
+			CagViewerModel viewer = Viewer(1);
+			CagPacketColorCollectionModel collection = viewer.PacketColorCollectionModel;
 			CagPacketColorModel colors = collection.GetPacketColorModel(ViewerHost.Pcie);
 			Assert.Equal(new object[] { CagPacketColorModel.BackgroundColorTypes.ColorByField, CagPacketColorModel.ForegroundColorTypes.ColorByContrast },
 				new object[] { colors.BackgroundColorType, colors.ForegroundColorType });
@@ -65,6 +66,12 @@ namespace Communication.Tests
 			Assert.Equal(colors.PacketColorSaveStringFG, back.PacketColorSaveStringFG);
 			back.BackgroundColorType = CagPacketColorModel.BackgroundColorTypes.ColorByField;
 			Assert.Equal(Color.Green.ToArgb(), back.GetColor(0x40).ToArgb());
+
+			// A layout file gives them to a viewer that has not shown a row yet.
+			viewer.SavePropertiesToFile(m_File, false, false, true, false, false);
+			viewer = Viewer(2);
+			viewer.LoadPropertiesFromFile(m_File, false, false, true, false, false);
+			Assert.Equal(CagPacketColorModel.ForegroundColorTypes.ColorByField, viewer.PacketColorCollectionModel.GetPacketColorModel(ViewerHost.Pcie).ForegroundColorType);
 		}
 
 		[Fact]

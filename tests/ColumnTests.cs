@@ -129,10 +129,16 @@ namespace Communication.Tests
 			columns = viewer.PacketColumnModel;
 			viewer.LoadPropertiesFromFile(m_File, false, true, false, false, false);
 			Assert.Equal("101/4: Tag | 101/5: Tag | 101/6: Tag | Type", Headers(columns));
+			viewer.SavePropertiesToFile(m_File, false, true, false, false, false);
 
 			// A column whose ports are all gone goes when the ports change.
 			AnalyzerStandIn.RaisePortRemoved(ViewerHost.Ports[2]);
 			Assert.Equal("101/4: Tag | 101/5: Tag | Type", Headers(columns));
+
+			// Widened and saved, it widens again from its last port.
+			viewer = Viewer(6, 7, 8, 9);
+			viewer.LoadPropertiesFromFile(m_File, false, true, false, false, false);
+			Assert.Equal("101/6: Tag | 101/7: Tag | 101/8: Tag | 101/9: Tag | Type", Headers(viewer.PacketColumnModel));
 		}
 
 		[Fact]

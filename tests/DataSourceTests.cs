@@ -82,6 +82,7 @@ namespace Communication.Tests
 			Assert.True(ds.GetHomeValue(ref id, 4));
 			Assert.Equal(new object[] { "a0", "a0 b0 a1 b1" }, new object[] { Name(id), Page(ds, 4) });
 			Assert.Equal("a0 b0 a1", string.Join(" ", Array.ConvertAll(ds.GetVisibleRows(3), r => Name(r.SourceID))));
+			Assert.Equal(new[] { 1, 1, 1 }, Array.ConvertAll(ds.GetVisibleRows(3), r => r.Level));
 			// The scroll value is the number of rows before the top row.
 			Assert.True(ds.GetPageDownValue(4, ref v, 4));
 			Assert.Equal(new object[] { 4, "a2 b2 a3 b3" }, new object[] { v, Page(ds, 4) });
@@ -144,7 +145,7 @@ namespace Communication.Tests
 
 			// Closing a row hides its children from the page and from focus moves.
 			ds.ExpandedRows.Remove(Id("a1"));
-			ds.SetExpandedStatus(Id("a1"), false);
+			Assert.True(ds.SetExpandedStatus(Id("a1"), false));
 			ds.ResetPacketTreeCache(8);
 			Assert.Equal("a0 b0 b0' a1 b1 a2 b2 a3", Page(ds, 8));
 			ds.SetFocusedNode(Id("a1"));
@@ -174,7 +175,7 @@ namespace Communication.Tests
 			SourceID id = null;
 			int v = -1;
 			ds.GetHomeValue(ref id, 4);
-			Expand(ds, "a1", 2);
+			Assert.Equal(new[] { 1, 1 }, Array.ConvertAll(new ArrayList(Expand(ds, "a1", 2)).ToArray(), r => ((TreeRow)r).Level));
 			Expand(ds, "a0'", 3);
 			Assert.Equal("a0 b0 a1 a0' a0'' a1'' a1' b1", Page(ds, 8));
 

@@ -295,6 +295,14 @@ namespace Communication.Tests
 			Assert.Equal(new[] { 0, 2 }, Sorted(ready.NumPacketsArr));
 			Assert.Single(recorder.Of<SagAnalyzerAcqDataChanged>());
 
+			// Each round tells the counts the analyzer has now.
+			AnalyzerStandIn.AddRecord(a, 0, 30, new byte[1], -1);
+			AnalyzerStandIn.AddRecord(b, 0, 30, new byte[1], -1);
+			recorder.Messages.Clear();
+			AnalyzerStandIn.RaiseDataReady(a);
+			AnalyzerStandIn.RaiseDataReady(b);
+			Assert.Equal(new[] { 1, 3 }, Sorted(((SagAnalyzerNewAcqDataReady)recorder.Of<SagAnalyzerNewAcqDataReady>()[0]).NumPacketsArr));
+
 			// The next round waits for the same ports; a port added meanwhile joins it.
 			recorder.Messages.Clear();
 			AnalyzerStandIn.RaiseDataReady(b);

@@ -159,6 +159,13 @@ namespace Communication.Tests
 			Assert.True(cache.Contains(0));
 			Assert.Null(cache[1]);
 
+			// Setting a held key replaces its value and makes it the most recent; no other key is lost.
+			DecodedPacket fifth = new DecodedPacket();
+			cache[5] = fifth;
+			Assert.Equal(1001, cache.Count);
+			Assert.True(cache.Contains(2));
+			Assert.Same(fifth, cache[5]);
+
 			// Neighbour links are set once, and int.MinValue stands for unknown.
 			Assert.Equal(int.MinValue, cache.GetNextRecord(0));
 			cache.SetNextRecord(0, 5);
@@ -185,7 +192,12 @@ namespace Communication.Tests
 			TestHost.InstallPlugins();
 			string key = (string)typeof(ProtocolHelper).GetField("REGKEY", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			using (RegistryKey subkey = Registry.LocalMachine.CreateSubKey(key))
-				subkey.SetValue("ProtocolDirectory", CagHKLMRegistryMgr.GetInstance().ReadFromRegistry(@"\Applications\ProtocolAnalyzer", "ProtocolDirectory", ""));
+				subkey.DeleteValue("ProtocolDirectory", false);
+			// The plug-in chosen in its dialog is found at the next start: the folder above its own is kept.
+			string installed = CagHKLMRegistryMgr.GetInstance().ReadFromRegistry(@"\Applications\ProtocolAnalyzer", "ProtocolDirectory", "");
+			Assert.Single(TestHost.AnsweringDialogs(() => ProtocolHelper.GetInstance(), System.IO.Path.Combine(installed, "Protocols", "PciExpressProtocol.dll")));
+			using (RegistryKey subkey = Registry.LocalMachine.OpenSubKey(key))
+				Assert.Equal(installed, subkey.GetValue("ProtocolDirectory"));
 			ProtocolHelper helper = ProtocolHelper.GetInstance();
 			Assert.Equal("PCI Express", helper.GetProtocol("PCI Express").Name);
 

@@ -225,7 +225,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 					// A null HOST resolves the ProgID on the local machine. Any COMException is
 					// swallowed, which leaves the field null and returns null; the next call tries
 					// again.
-					Type type = Communication.CreateCOMObjects.TypeFromProgID("Agt.AgtSessionManager");
+					Type type = Communication.CreateCOMObjects.TypeFromProgID("Agt.AgtSessionManager", CreateCOMObjects.HOST);
 				
 					object p = Activator.CreateInstance(type);
 				
@@ -248,7 +248,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 			{
 				try 
 				{
-					Type type = Communication.CreateCOMObjects.TypeFromProgID("Agt.AgtHostManager");
+					Type type = Communication.CreateCOMObjects.TypeFromProgID("Agt.AgtHostManager", CreateCOMObjects.HOST);
 					object p = Activator.CreateInstance(type);
 					HostManager = (AgtHostManager)Communication.CreateCOMObjects.WrapperOfType(p, type);
 				}
@@ -325,7 +325,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 			{
 				try 
 				{
-					Type type = Communication.CreateCOMObjects.TypeFromProgID("Agt.AgtModuleManager");
+					Type type = Communication.CreateCOMObjects.TypeFromProgID("Agt.AgtModuleManager", CreateCOMObjects.HOST);
 					object p = Activator.CreateInstance(type);
 					ModuleManager = (AgtModuleManager)Communication.CreateCOMObjects.WrapperOfType(p, type);
 				}

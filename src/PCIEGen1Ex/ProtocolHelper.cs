@@ -60,9 +60,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                     if (fileDialog.ShowDialog(Form.ActiveForm) == DialogResult.OK)
                     {
                         // The user picks any file, and the folder containing it is used for
-                        // loading and written back as ProtocolDirectory.
+                        // loading; the folder above it, to which "\\Protocols" is appended, is
+                        // written back as ProtocolDirectory.
                         majorPath = Directory.GetParent(fileDialog.FileName).FullName;
-                        subkey.SetValue("ProtocolDirectory", majorPath);
+                        subkey.SetValue("ProtocolDirectory", Directory.GetParent(majorPath).FullName);
                     }
                     else
                     {
