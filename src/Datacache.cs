@@ -644,7 +644,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     {
                         timeStampDelta = ((DecodedPacket)indexItem.Previous.Item).Timestamp;
                     }
-                    TreeRow treeRow = TreeRow.NewTreeRow((SourceID)this.m_linkToKey[indexItem], (DecodedPacket)indexItem.Item, ((SourceID)this.m_linkToKey[indexItem]).TransactionLevel, indexItem.Expanded, timeStampDelta);
+                    SourceID link = (SourceID)this.m_linkToKey[indexItem];
+                    TreeRow treeRow = TreeRow.NewTreeRow(link, (DecodedPacket)indexItem.Item, link.TransactionLevel, indexItem.Expanded, timeStampDelta);
                     visibleRows.Add(treeRow);
                 }
             }
@@ -952,7 +953,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     {
                         timeStampDelta = ((DecodedPacket)indexItem.Previous.Item).Timestamp;
                     }
-                    TreeRow treeRow = TreeRow.NewTreeRow((SourceID)this.m_linkToKey[indexItem], (DecodedPacket)indexItem.Item, ((SourceID)this.m_linkToKey[indexItem]).TransactionLevel, indexItem.Expanded, timeStampDelta);
+                    SourceID link = (SourceID)this.m_linkToKey[indexItem];
+                    TreeRow treeRow = TreeRow.NewTreeRow(link, (DecodedPacket)indexItem.Item, link.TransactionLevel, indexItem.Expanded, timeStampDelta);
                     array.Add(treeRow);
                 }
                 index++;
