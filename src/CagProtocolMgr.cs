@@ -47,6 +47,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 {
                     MessageBox.Show(Form.ActiveForm, "This program cannot function without plugins!");
                     Application.Exit();
+                    m_Protocols = new IAnalyzerProtocol[0];
+                    return;
                 }
             }
 
@@ -58,8 +60,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             Assembly myAssem;
             foreach(String each in files)
             {
-                // Only a ReflectionTypeLoadException from a dll is skipped. Other load or
-                // construction exceptions leave the constructor.
+                // A dll whose types cannot load, or that is not a .NET assembly, is skipped. Other
+                // load or construction exceptions leave the constructor.
                 try
                 {
                     myAssem = Assembly.LoadFrom(each);
@@ -67,10 +69,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     {
                         // Plug-ins are matched by the full name of the interface, not by a
                         // reference to its type.
-                        if (objtype.IsClass && objtype.GetInterface("Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses.IAnalyzerProtocol") != null)
+                        if (objtype.IsClass && !objtype.IsAbstract && objtype.GetInterface("Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses.IAnalyzerProtocol") != null)
                         {
-                            // Each matching class needs a public parameterless constructor. One
-                            // instance is made per class.
+                            // Each matching class that is not abstract needs a public parameterless
+                            // constructor. One instance is made per class.
                             Object cls = Activator.CreateInstance(objtype);
                             prot = (IAnalyzerProtocol)cls;
                             protlist.Add(prot);
@@ -81,6 +83,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     }
                 }
                 catch (System.Reflection.ReflectionTypeLoadException)
+                {
+                }
+                catch (BadImageFormatException)
                 {
                 }
             }

@@ -19,7 +19,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         #region COM_INTIALIZATION
         /// <summary>
         /// The RPC authentication and impersonation level constants below are passed straight to
-        /// CoInitializeSecurity; only NONE and IDENTIFY are used.
+        /// CoInitializeSecurity; only PKT_PRIVACY and IDENTIFY are used.
         /// </summary>
         private const int RPC_C_AUTHN_LEVEL_DEFAULT = 0;
         private const int RPC_C_AUTHN_LEVEL_NONE = 1;
@@ -177,10 +177,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             // runs before the process marshals any interface, so call this before the first Get
             // method.
             CoInitialize(0);
-            // cAuthSvc -1 lets COM choose the authentication services. Authentication level NONE
-            // with IDENTIFY impersonation lets the remote server identify the client but not act
-            // as it.
-            CoInitializeSecurity(0, -1, 0, 0, RPC_C_AUTHN_LEVEL_NONE, RPC_C_IMP_LEVEL_IDENTIFY, 0, 0, 0);
+            // cAuthSvc -1 lets COM choose the authentication services. Packet privacy authenticates
+            // and encrypts each call, and IDENTIFY impersonation lets the remote server identify
+            // the client but not act as it.
+            CoInitializeSecurity(0, -1, 0, 0, RPC_C_AUTHN_LEVEL_PKT_PRIVACY, RPC_C_IMP_LEVEL_IDENTIFY, 0, 0, 0);
         }
 
         /// <summary>
@@ -267,10 +267,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             PaFcStatistics = null;
             PaPciStatistics = null;
 
-            // The session manager is handled last because closing the session needs it. In both
-            // branches its cached reference ends up null.
+            // The session manager is handled last because closing the session needs it; closing
+            // fetches it again when nothing is cached. In both branches its cached reference ends
+            // up null.
             if (closeSession)
-                SessionManager.CloseSession(CreateCOMObjects.SESSIONHANDLE);
+                GetSessionManager().CloseSession(CreateCOMObjects.SESSIONHANDLE);
             else
                 if (SessionManager != null)
                     Release(SessionManager);
@@ -325,7 +326,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         /// <returns></returns>
         public static AgtSessionManager GetSessionManager()
         {
-            // On failure the exception is swallowed and null is returned. Nothing is cached, so
+            // On failure the exception reaches the caller with its cause. Nothing is cached, so
             // the next call tries again.
             if (SessionManager == null)
             {
@@ -342,9 +343,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 }
                 catch (COMException)
                 {
+                    throw;
                 }
                 catch (UnauthorizedAccessException)
                 {
+                    throw;
                 }
             }
             return SessionManager;

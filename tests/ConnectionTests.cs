@@ -46,6 +46,10 @@ namespace Communication.Tests
 			CreateCOMObjects.GetSessionManager();
 			CreateCOMObjects.DestroyConnections(true);
 			Assert.Throws<COMException>(() => CreateCOMObjects.ConnectSession());
+			// Closing still closes the session after a handle change dropped the session manager.
+			CreateCOMObjects.SESSIONHANDLE = AnalyzerStandIn.AddSession();
+			CreateCOMObjects.DestroyConnections(true);
+			Assert.Throws<COMException>(() => CreateCOMObjects.ConnectSession());
 		}
 
 		[Fact]

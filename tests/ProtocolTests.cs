@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.IO;
 using System.Reflection;
+using System.Reflection.Emit;
 using Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication;
 using Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex;
 using Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses;
@@ -19,6 +21,25 @@ namespace Communication.Tests
 		{
 			TestHost.InstallPlugins();
 			return CagProtocolMgr.GetInstance().GetProtocol("PCI Express");
+		}
+
+		private static string s_MixedFolder;
+
+		/// <summary>A protocol folder that holds the plug-in, a DLL with an abstract class of it, and a native library.</summary>
+		private static string MixedFolder()
+		{
+			if (s_MixedFolder != null)
+				return s_MixedFolder;
+			string protocols = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mixed", "Protocols");
+			Directory.CreateDirectory(protocols);
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PciExpressProtocol.dll"), Path.Combine(protocols, "PciExpressProtocol.dll"), true);
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libshlwapi.so"), Path.Combine(protocols, "shlwapi.dll"), true);
+			AssemblyBuilder assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("ProtocolBase"), AssemblyBuilderAccess.Save, protocols);
+			TypeBuilder type = assembly.DefineDynamicModule("ProtocolBase", "ProtocolBase.dll").DefineType("ProtocolBase", TypeAttributes.Public | TypeAttributes.Abstract, Protocol().GetType());
+			type.DefineDefaultConstructor(MethodAttributes.Family);
+			type.CreateType();
+			assembly.Save("ProtocolBase.dll");
+			return s_MixedFolder = Path.GetDirectoryName(protocols);
 		}
 
 		private static DecodedPacket Decode(byte[] data, bool ignoreDataUnderrun)
@@ -71,6 +92,18 @@ namespace Communication.Tests
 				instance.SetValue(null, null);
 				Assert.Empty(TestHost.AnsweringDialogs(() => CagProtocolMgr.GetInstance()));
 				Assert.NotNull(CagProtocolMgr.GetInstance().GetProtocol("PCI Express"));
+
+				// A folder that also holds an abstract plug-in class and a native library still gives the plug-in.
+				registry.WriteToRegistry(key, "ProtocolDirectory", MixedFolder());
+				instance.SetValue(null, null);
+				Assert.Equal(new[] { "PCI Express" }, CagProtocolMgr.GetInstance().ProtocolNames);
+
+				// Cancelling the dialog leaves a manager without protocols while the program exits.
+				registry.WriteToRegistry(key, "ProtocolDirectory", System.IO.Path.Combine(installed, "moved"));
+				instance.SetValue(null, null);
+				Assert.Equal("Choose directory containing protocol classes...", TestHost.AnsweringDialogs(() => CagProtocolMgr.GetInstance())[0]);
+				Assert.Equal(0, CagProtocolMgr.GetInstance().NumProtocols);
+				System.Windows.Forms.Application.DoEvents(); // takes the quit message that the exit posted
 			}
 			finally
 			{
@@ -194,7 +227,8 @@ namespace Communication.Tests
 			using (RegistryKey subkey = Registry.LocalMachine.CreateSubKey(key))
 				subkey.DeleteValue("ProtocolDirectory", false);
 			// The plug-in chosen in its dialog is found at the next start: the folder above its own is kept.
-			string installed = CagHKLMRegistryMgr.GetInstance().ReadFromRegistry(@"\Applications\ProtocolAnalyzer", "ProtocolDirectory", "");
+			// Its folder also holds an abstract plug-in class and a native library.
+			string installed = MixedFolder();
 			Assert.Single(TestHost.AnsweringDialogs(() => ProtocolHelper.GetInstance(), System.IO.Path.Combine(installed, "Protocols", "PciExpressProtocol.dll")));
 			using (RegistryKey subkey = Registry.LocalMachine.OpenSubKey(key))
 				Assert.Equal(installed, subkey.GetValue("ProtocolDirectory"));
@@ -219,6 +253,8 @@ namespace Communication.Tests
 			cache.SetDisplayFormat("Data", DisplayTypes.DEC);
 			Assert.Equal("153", helper.GetField(dp, cache, 1, "Data", 0));
 			Assert.Equal(new object[] { ListChangedType.ItemAdded, ListChangedType.ItemAdded, ListChangedType.Reset }, changes.ToArray());
+			// A bound grid offers no new row, as the cache cannot make one.
+			Assert.False(new System.Windows.Forms.BindingSource(cache, null).AllowNew);
 
 			// Its own connection reaches the analyzer the way the main one does.
 			AnalyzerStandIn.Reset();
@@ -229,6 +265,14 @@ namespace Communication.Tests
 			Assert.NotNull(OlderCOM.GetHostManager());
 			OlderCOM.DestroyConnections();
 			Assert.Equal(session, OlderCOM.ConnectSession().GetHandle());
+			// Another session or host fetches the common interface anew.
+			AgtSptControl.AgtSptCommon common = OlderCOM.GetSptCommon();
+			OlderCOM.SESSIONHANDLE = AnalyzerStandIn.AddSession();
+			Assert.NotSame(common, OlderCOM.GetSptCommon());
+			common = OlderCOM.GetSptCommon();
+			OlderCOM.HOST = "localhost";
+			Assert.NotSame(common, OlderCOM.GetSptCommon());
+			OlderCOM.HOST = null;
 		}
 	}
 }

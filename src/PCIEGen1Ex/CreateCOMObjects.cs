@@ -148,8 +148,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 		public static void DestroyConnections() 
 		{
 			// ReleaseComObject invalidates the wrapper for every .NET holder of it, so no caller
-			// may keep using these interfaces after this. SptCommon and Msgs are not released or
-			// cleared here.
+			// may keep using these interfaces after this. Msgs is not released or cleared here.
 			if (PortSelector != null) Communication.CreateCOMObjects.Release(PortSelector);
 			if (SessionManager != null) Communication.CreateCOMObjects.Release(SessionManager);
 
@@ -157,12 +156,14 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 	    
 			if (TestSession != null) Communication.CreateCOMObjects.Release(TestSession);
 			if (ModuleManager != null) Communication.CreateCOMObjects.Release(ModuleManager);
+			if (SptCommon != null) Communication.CreateCOMObjects.Release(SptCommon);
 
 			PortSelector = null;
 			SessionManager = null;
 			HostManager = null;
 			TestSession = null;
 			ModuleManager = null;
+			SptCommon = null;
 
 		}
 
@@ -202,12 +203,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 			{
 				CreateCOMObjects.sessionhandle = value;
 				// The cached interfaces are dropped without release, so each getter reopens them
-				// against the new handle. SptCommon and Msgs keep their cached values.
+				// against the new handle. Msgs keeps its cached value.
 				PortSelector = null;
 				SessionManager = null;
 				HostManager = null;
 				TestSession = null;
 				ModuleManager = null;
+				SptCommon = null;
 			}
 		}
 		
@@ -222,9 +224,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 			{
 				try 
 				{
-					// A null HOST resolves the ProgID on the local machine. Any COMException is
-					// swallowed, which leaves the field null and returns null; the next call tries
-					// again.
+					// A null HOST resolves the ProgID on the local machine. A COMException reaches
+					// the caller and leaves the field null, so the next call tries again.
 					Type type = Communication.CreateCOMObjects.TypeFromProgID("Agt.AgtSessionManager", CreateCOMObjects.HOST);
 				
 					object p = Activator.CreateInstance(type);
@@ -233,6 +234,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 				}
 				catch (System.Runtime.InteropServices.COMException) 
 				{
+					throw;
 				}
 			}   
 			return SessionManager;
@@ -268,8 +270,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
 			if (TestSession == null) 
 			{
 				AgtSessionManager sessionManager = CreateCOMObjects.GetSessionManager();
-				// A failure here, including one caused by a null session manager, is not caught
-				// and reaches the caller.
+				// A failure here, including one of the session manager, is not caught and reaches
+				// the caller.
 				TestSession = (AgtTestSession)sessionManager.GetSessionInterface(CreateCOMObjects.SESSIONHANDLE);
 			}
 			return TestSession;

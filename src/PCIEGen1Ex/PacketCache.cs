@@ -189,7 +189,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
         {
             get
             {
-                return true;
+                return false;
             }
         }
 

@@ -69,6 +69,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                     {
                         MessageBox.Show(Form.ActiveForm, "This program cannot function without plugins!");
                         Application.Exit();
+                        subkey.Close();
+                        Protocols = new IAnalyzerProtocol[0];
+                        return;
                     }
                 }
 
@@ -86,16 +89,16 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                     try
                     {
 
-                        // Every DLL in the folder is loaded. Only ReflectionTypeLoadException is
-                        // ignored, so other load errors, such as a DLL that is not a .NET
-                        // assembly, leave the constructor.
+                        // Every DLL in the folder is loaded. ReflectionTypeLoadException and a DLL
+                        // that is not a .NET assembly are ignored; other load errors leave the
+                        // constructor.
                         Assembly a = Assembly.LoadFrom(assName);
 
                         foreach (Type classType in a.GetTypes())
                         {
-                            // Classes are matched by full interface name. Each one needs a public
-                            // parameterless constructor for CreateInstance.
-                            if (classType.IsClass && classType.GetInterface("Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses.IAnalyzerProtocol") != null)
+                            // Classes that are not abstract are matched by full interface name.
+                            // Each one needs a public parameterless constructor for CreateInstance.
+                            if (classType.IsClass && !classType.IsAbstract && classType.GetInterface("Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses.IAnalyzerProtocol") != null)
                             {
                                 Object theObj = Activator.CreateInstance(classType);
                                 prot = (IAnalyzerProtocol)theObj;
@@ -109,6 +112,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                     catch (ReflectionTypeLoadException)
                     {
                         //just ignore .dlls, we aren't interested in
+                    }
+                    catch (BadImageFormatException)
+                    {
                     }
                 }
 
@@ -261,9 +267,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                             curTime = dp.Timestamp;
                             prevTime = curTime;
                             
-                            // Only rows from index 2 on are measured against the previous row, so
-                            // rows 0 and 1 show 0. A failed timestamp read also yields 0.
-                            if ((index - 1) > 0)
+                            // Every row after row 0 is measured against the previous row, so row 0
+                            // shows 0. A failed timestamp read also yields 0.
+                            if (index > 0)
                             {
                                 DecodedPacket dph = packetCache[index-1].DecodedPacket;
                                 prevTime = dph.Timestamp;
