@@ -54,6 +54,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		public CagMetricsFieldModel(CagMetricsFieldModel rhs)
 			: base(rhs)
 		{ 
+			metricsFieldListMap = new Hashtable();
 			Copy(rhs); 
 		}
 
@@ -64,12 +65,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
 			ArrayList rhsList, list;
 
+			metricsFieldListMap.Clear();
 			foreach (int hierLevel in rhs.metricsFieldListMap.Keys)
 			{
 				list = new ArrayList();
 				rhsList = (ArrayList)rhs.metricsFieldListMap[hierLevel];
 				// Each list and each field is cloned, so edits on the copy do not reach the
-				// source; the existing entries of this map are not cleared first.
+				// source.
 				metricsFieldListMap[hierLevel] = list;
 
 				foreach (MetricsField metricsField in rhsList)

@@ -57,9 +57,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             : base(rhs)
         {
             Copy(rhs);
-            // Initialize then rebuilds the column list from saved defaults, replacing the clone
-            // Copy just made.
+            // Initialize rebuilds the column list from saved defaults, so rhs's columns are
+            // cloned again after it.
             Initialize();
+            m_ColumnList = rhs.m_ColumnList.CloneMe();
         }
 
         protected void Initialize()

@@ -55,6 +55,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         public CagPayloadViewSettingsModel(CagPayloadViewSettingsModel rhs)
             : base(rhs)
         {
+            this.payLoadViewSettingsMap = new Hashtable();
             this.Copy(rhs);
         }       
 

@@ -86,6 +86,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		}
 
 		public CagPortRemappingModel(CagPortRemappingModel rhs)
+			: base(rhs)
 		{
 			Copy(rhs);
 		}
@@ -193,8 +194,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		/// </summary>
 		public string SourceString
 		{
-			// For module 2, port 3 this gives "2/3", which is also the ordering key used by
-			// CompareTo.
+			// For module 2, port 3 this gives "2/3".
 			get {return m_ModuleNum + "/" + m_PortNum;}
 		}
 
@@ -245,8 +245,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
 			CagPortRemappingModel LocationModel = (CagPortRemappingModel)obj;
 
-			// Ordinal-free string comparison, so "10/1" sorts before "2/1".
-			return this.SourceString.CompareTo(LocationModel.SourceString);
+			// By module number, then by port number.
+			int result = m_ModuleNum.CompareTo(LocationModel.m_ModuleNum);
+			return result != 0 ? result : m_PortNum.CompareTo(LocationModel.m_PortNum);
 		}
 
 		/// <summary>

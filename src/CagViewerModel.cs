@@ -342,6 +342,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		{
 			transFieldsUpperMap = new Hashtable();
 			transFieldsLowerMap = new Hashtable();
+			// Initialize reads the port collection and protocol and builds the protocol wrapper
+			// that Copy sets the filter handle on.
+			m_PortCollectionModel = rhs.m_PortCollectionModel;
+			m_ProtocolName = rhs.m_ProtocolName;
+			Initialize();
 			Copy(rhs);
 		}
 
@@ -424,6 +429,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			Add(new CagChannelColorModel("ChannelColorModel", m_ProtocolName, ModelNode));
 			ModelNode = ViewerModelNode.SelectSingleNode("ChannelColorModelFG");
 			Add(new CagChannelColorModelFG("ChannelColorModelFG", m_ProtocolName, ModelNode));
+			ModelNode = ViewerModelNode.SelectSingleNode("MetricsFieldModel");
 			Add(new CagMetricsFieldModel("MetricsFieldModel", m_ProtocolName, m_PortCollectionModel, ModelNode));
 			ModelNode = ViewerModelNode.SelectSingleNode("PayloadViewSettingsModel");
 			Add(new CagPayloadViewSettingsModel("PayloadViewSettingsModel", m_ProtocolName, this, ModelNode));

@@ -85,6 +85,7 @@ namespace Communication.Tests
 			columns.GetColumn(2).DisplayStringRaw = "Data";
 			Assert.True(columns.AreColumnNamesUnique());
 			Assert.Equal(4, recorder.Of<SagPacketColumnsChanged>().Count);
+			Assert.Equal(Headers(columns), Headers((CagPacketColumnModel)columns.PolymorphicClone(true)));
 
 			// A column of some channels names them in its header.
 			CagColumn column = columns.GetColumn(1);

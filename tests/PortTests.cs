@@ -356,6 +356,7 @@ namespace Communication.Tests
 			Assert.Null(saved.CorrespondingPort("102/3"));
 			Assert.Equal("102/2", saved.CorrespondingPort2("101/2"));
 			Assert.Equal("102/1A", saved.CorrespondingChannel2("101/1A"));
+			Assert.Equal("CagPortRemappingModel", saved.GetPortModel("101/2").PolymorphicClone(true).ModelName);
 		}
 	}
 }

@@ -121,6 +121,8 @@ namespace Communication.Tests
 			viewers.DuplicateViewer(second);
 			CagViewerModel copy = viewers.GetViewerModel("Transaction-2");
 			Assert.Equal(1, copy.ViewerTransactionLevel);
+			CagViewerModel full = (CagViewerModel)second.PolymorphicClone(true);
+			Assert.Equal(new object[] { "Transaction-1", 1 }, new object[] { full.ViewerName, full.ViewerTransactionLevel });
 			viewers.RenameViewer("Transaction-1", "Mine");
 			Assert.Same(second, viewers.GetViewerModel("Mine"));
 			viewers.AddViewer(ViewerHost.Pcie, 1, "Transaction");
@@ -366,6 +368,7 @@ namespace Communication.Tests
 			CagPayloadViewSettingsModel copy = ((CagViewerModel)viewer.CloneModelTree()).PayloadViewSettingsModel;
 			copy.SetColsPerRow(1, 2);
 			Assert.Equal(8, payload.GetColsPerRow(1));
+			Assert.Equal(8, ((CagPayloadViewSettingsModel)payload.PolymorphicClone(true)).GetColsPerRow(1));
 			XmlDocument document = new XmlDocument();
 			document.LoadXml("<PayloadViewSettingsModel><SettingsMap><Setting Level=\"1\" BytesPerCol=\"Nibble\" ColsPerRow=\"16\" IsBigEndian=\"True\" DataFormat=\"DEC\" Offset=\"4\"/>"
 				+ "<Setting Level=\"2\" BytesPerCol=\"Byte_8\" IsBigEndian=\"True\"/></SettingsMap></PayloadViewSettingsModel>");
@@ -389,6 +392,8 @@ namespace Communication.Tests
 			Assert.Equal(7, FieldMetaInfo.GetCombinedTransFieldLower(new ArrayList(fields.GetRange(0, 3))));
 			FieldMetaInfo clone = tag.Clone();
 			Assert.Equal(new object[] { 1, "Tag", 4 }, new object[] { clone.TransLevel, clone.DisplayString, clone.FieldMask_Lower });
+			ArrayList copied = ((CagMetricsFieldModel)metrics.PolymorphicClone(true)).GetMetricsFieldList(1);
+			Assert.Equal(new object[] { 6, false }, new object[] { copied.Count, copied[2] == tag });
 
 			IAnalyzerProtocol protocol = CagProtocolMgr.GetInstance().GetProtocol(ViewerHost.Pcie);
 			protocol.ProcessPacket(new byte[] { 0x40, 9, 0, 0, 0, 0, 0, 0 }, null, 0, 100, 0, 0, 1, "", false, null);
