@@ -86,9 +86,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             if (rtnValue == false)
             {
                 DataCache cache = new DataCache(this.maxItemsAllowedPerCache, this);
-                // The new key is the current page count. This path uses the two-argument Add,
-                // which appends and leaves the master's direction flag as it was.
-                this.masterCacheList.Add(this.masterCacheList.Count, cache);
+                // The new key is the next running page number. This path uses the two-argument Add,
+                // which appends, so a full master drops its head page.
+                this.masterCacheList.Add(this.nextPageKey++, cache);
                 activeCache = cache;
             }
             return rtnValue;
@@ -156,6 +156,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 dc = null;
             }
             masterCacheList.Clear();
+            activeCache = null;
         }
     }
 
@@ -302,11 +303,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         }
 
         /// <summary>
-        /// Always appends, but does not update movingForwardDirection, so a purge on a full page
-        /// uses the direction set last.
+        /// Always appends, so it records forward direction and a purge on a full page drops the
+        /// head.
         /// </summary>
         public void Add(Object key, Object value)
         {
+            this.movingForwardDirection = true;
             LinkItem newLink = m_list.Append(value); // appending
             Dictionary.Add(key, newLink);
             m_linkToKey[newLink] = key;
@@ -418,7 +420,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             Dictionary.Remove(key);
             if (linkItem != null)
             {
-                m_list.RemoveLink(linkItem);
+                (linkItem.Parent != null ? linkItem.Parent.ChildRecords : m_list).RemoveLink(linkItem);
                 this.m_linkToKey.Remove(linkItem);
             }
         }
@@ -923,9 +925,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
         protected override void OnClear()
         {
-            // Clears the side tables; DictionaryBase clears its own Hashtable after this returns.
+            // Clears the side tables and the reference point; DictionaryBase clears its own Hashtable
+            // after this returns.
             m_linkToKey.Clear();
             m_list.Clear();
+            m_referencePoint = null;
             base.OnClear();
         }
 

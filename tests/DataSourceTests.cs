@@ -242,6 +242,18 @@ namespace Communication.Tests
 			Assert.Equal(new object[] { 9, 2, 3 }, new object[] { page.Head.PacketNumber, page.Tail.PacketNumber, page.Count });
 			page[new SourceID(4, -1, 1, 0), true] = "row";
 			Assert.False(page.Contains(new SourceID(0, 9, 1, 0)));
+			// A removed child leaves its parent's child list; a cleared page's reference point goes with its rows.
+			page[new SourceID(0, 2, 1, 0), true, new SourceID(2, -1, 1, 0)] = "child";
+			page[new SourceID(1, 2, 1, 0), true, new SourceID(2, -1, 1, 0)] = "child";
+			page.SetExpandedStatus(new SourceID(2, -1, 1, 0), true);
+			page.Remove(new SourceID(0, 2, 1, 0));
+			Assert.Equal(new SourceID(1, 2, 1, 0), page.GetNextRecord(new SourceID(2, -1, 1, 0)));
+			page.SetReferencePoint(new SourceID(4, -1, 1, 0));
+			page.Clear();
+			page[new SourceID(5, -1, 1, 0), true] = "row";
+			page[new SourceID(6, -1, 1, 0), true] = "row";
+			Assert.True(page.MoveReferencePoint(1, true));
+			Assert.Equal(6, page.ReferencePoint.PacketNumber);
 
 			// The pages: a new one drops the one used least recently.
 			pages = new DataCacheCollection(3, 10, new ArrayList());
@@ -252,6 +264,15 @@ namespace Communication.Tests
 			pages.AddNewDataCache();
 			Assert.False(pages.Contains(new SourceID(3, -1, 1, 0)));
 			Assert.True(pages.Contains(new SourceID(2, -1, 1, 0)));
+			// A page made for a key no page holds takes a free number and keeps the pages within capacity; after
+			// clearing all, the active page is one the pages hold.
+			Assert.False(pages.SetActiveCache(new SourceID(9, -1, 1, 0)));
+			pages.ActiveCache[new SourceID(9, -1, 1, 0), true] = "row";
+			pages.SetActiveCache(new SourceID(8, -1, 1, 0));
+			Assert.Equal(new[] { 9 }, Array.FindAll(new[] { 2, 9 }, nr => pages.Contains(new SourceID(nr, -1, 1, 0))));
+			pages.ClearAll();
+			pages.ActiveCache[new SourceID(7, -1, 1, 0), true] = "row";
+			Assert.True(pages.Contains(new SourceID(7, -1, 1, 0)));
 
 			// Paging past a page's worth of rows fetches on and purges behind; home fetches the start again.
 			ViewerDataSource ds = Source(1, 600);
