@@ -59,6 +59,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     PacketHash.Clear();
                     PacketHash = null;
                 }
+                if(DataMutex != null)
+                    DataMutex.Close();
                 DataMutex = null;
             }
         }
@@ -122,11 +124,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 lock(DataMutex)
                 {
                     ListEntry e;			
+                    // A held key's entry is unlinked first, so the key is set anew at Top, or to
+                    // null with no entry left in the list.
+                    if(PacketHash[key] != null)
+                        Remove(key);
                     if(value != null)
                     {
-                        // A held key's entry is unlinked first, so the key is set anew at Top.
-                        if(PacketHash[key] != null)
-                            Remove(key);
                         // Eviction starts once more than 1000 entries are linked, so with
                         // AutoDelete on, the cache settles at 1001: inserting into a full cache
                         // drops the least recently used entry at Bottom and reuses its object for
@@ -245,6 +248,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             lock(DataMutex)
             {
                 ListEntry e = (ListEntry) PacketHash[key];
+                // A missing key, or one stored with a null value, has no entry to unlink.
+                if(e == null)
+                {
+                    PacketHash.Remove(key);
+                    return;
+                }
                 if(e.Previous != null)
                     e.Previous.Next = e.Next;
                 if(e.Next != null)
@@ -264,8 +273,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         {
             get
             {
-                return PacketHash.Keys;
-        
+                // A copy taken under the lock, so entries set or dropped meanwhile do not break
+                // its enumeration.
+                lock(DataMutex)
+                {
+                    return new ArrayList(PacketHash.Keys);
+                }
             }
         }
     }

@@ -328,7 +328,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 						// is moved by displacement.
 						sourceId = focussedNode = _sID;
 						dataCache.MoveReferencePoint(displacement, false);
-						PopulateVirtualTreeCache(dataCache.ReferencePoint, true, PAGE_SIZE, doNotUpdateFocussedNode, dataCache);
+						PopulateVirtualTreeCache(dataCache.ReferencePoint, true, maxVisible, doNotUpdateFocussedNode, dataCache);
 					}
 				}
 				else
@@ -357,8 +357,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			{
 				DataCache cache = cacheCollection.ActiveCache;
 				bRet = cache.SetReferencePoint(sourceID);
-				PopulateVirtualTreeCache(cache.ReferencePoint, true, maxVisible, true, cache);
 				cache.MoveReferencePoint(displacement, false);
+				PopulateVirtualTreeCache(cache.ReferencePoint, true, maxVisible, true, cache);
 				DecodedPacket pkt = cache[cache.ReferencePoint] as DecodedPacket;
 				nNewValue = Wrapper.ConvertTimeToScrollValue(pkt.Timestamp);
 			}
@@ -1754,7 +1754,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 					//load some rows ahead which will be visible later.
 
 					SourceID refPoint = (SourceID)allLevelVisibleRows[0];
-					PopulateVirtualTreeCache(refPoint, true, 40, false, cache);
+					PopulateVirtualTreeCache(refPoint, true, PAGE_SIZE, false, cache);
 				}
 			
 				// The visible ID list is rebuilt from the same top row with the current page size,

@@ -110,10 +110,10 @@ namespace Communication.Tests
 			Assert.Equal(new object[] { "b2", "b2", 5, "b1 a2 b2 a3" }, new object[] { Name(id), Name(ds.GetFocusedSourceID()), v, Page(ds, 4) });
 			Assert.True(ds.ScrollToTime(5000, ref v, 4, 0, ref id));
 			Assert.Equal("b9", Name(id));
-			// Repositioning starts the page at the record and reports it.
+			// Repositioning puts the record displacement rows below the top, and the scroll value follows the top row.
 			SourceID moved = null;
 			Assert.True(ds.RespositionPacket(Id("a3"), ref v, 1, ref moved, 4));
-			Assert.Equal("a3 b3 a4 b4", Page(ds, 4));
+			Assert.Equal(new object[] { 5, "b2 a3 b3 a4" }, new object[] { v, Page(ds, 4) });
 		}
 
 		[Fact]

@@ -165,6 +165,11 @@ namespace Communication.Tests
 			Assert.Equal(1001, cache.Count);
 			Assert.True(cache.Contains(2));
 			Assert.Same(fifth, cache[5]);
+			// A held key set to null leaves the list: set anew, no later eviction drops it in another's place.
+			cache[3] = null;
+			cache[3] = new DecodedPacket();
+			cache[2000] = new DecodedPacket();
+			Assert.True(cache.Contains(3));
 
 			// Neighbour links are set once, and int.MinValue stands for unknown.
 			Assert.Equal(int.MinValue, cache.GetNextRecord(0));
@@ -177,6 +182,11 @@ namespace Communication.Tests
 
 			cache.Remove(0);
 			Assert.False(cache.Contains(0));
+			Assert.Equal(1000, cache.Count);
+			// Removing a key stored with a null value takes the key.
+			cache[1] = null;
+			cache.Remove(1);
+			Assert.False(cache.Contains(1));
 			Assert.Equal(1000, cache.Count);
 			cache.AutoDelete = false;
 			cache[1002] = new DecodedPacket();
