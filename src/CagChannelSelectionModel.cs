@@ -361,9 +361,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
                     CagPortModel portModel = (CagPortModel) m_PortCollectionModel.GetPortModel(src);
                     // Both handle kinds are checked because the active array holds mapped data
                     // source handles, with raw handles only where no port model exists. A handle
-                    // in srcArray with no port model throws a NullReferenceException.
-                    if(Array.IndexOf(activeSourceArray, portModel.SourceHandle) >= 0 ||
-                        Array.IndexOf(activeSourceArray, portModel.DataSourceHandle) >= 0) {
+                    // in srcArray with no port model (a removed port) is skipped.
+                    if(portModel != null && (Array.IndexOf(activeSourceArray, portModel.SourceHandle) >= 0 ||
+                        Array.IndexOf(activeSourceArray, portModel.DataSourceHandle) >= 0)) {
                         newArray.Add(portModel.DataSourceHandle);
                     } // if
                 } // foreach
@@ -404,8 +404,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
                 for(int i = 0; i < activeDataSourceArray.Length; i++) {
                     CagPortModel srcModel = m_PortCollectionModel.GetPortModel(activeDataSourceArray[i]);
                     // The first source sets the starting value; each later one replaces it only if
-                    // it is earlier or equal.
-                    if(TimeMin == long.MinValue) {
+                    // it is earlier or equal. A removed port has no model and gives no time.
+                    if(srcModel == null) {
+                        continue;
+                    } else if(TimeMin == long.MinValue) {
                         TimeMin = srcModel.FirstSourceTime;
                     } else if(srcModel.FirstSourceTime <= TimeMin) {
                         TimeMin = srcModel.FirstSourceTime;
@@ -432,8 +434,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
                     CagPortModel srcModel = m_PortCollectionModel.GetPortModel(activeDataSourceArray[i]);
                     // The first source sets the starting value, and each later one replaces it
                     // only if it ends later or equal; long.MinValue is returned when no source is
-                    // active.
-                    if(TimeMax == long.MinValue) {
+                    // active. A removed port has no model and gives no time.
+                    if(srcModel == null) {
+                        continue;
+                    } else if(TimeMax == long.MinValue) {
                         TimeMax = srcModel.EndSourceTime;
                     } else if(srcModel.EndSourceTime >= TimeMax) {
                         TimeMax = srcModel.EndSourceTime;

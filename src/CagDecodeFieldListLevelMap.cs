@@ -98,8 +98,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
 		public CagDecodeFieldArrayList GetList(int level, bool createIfNotFound)
 		{
-			// The flag is ignored, so a missing list is always created.
-			if (GetList(level) == null) 
+			// A missing list is created only when the flag is set; else null comes back.
+			if (createIfNotFound && GetList(level) == null) 
 			{
 				CreateList(level);
 			}

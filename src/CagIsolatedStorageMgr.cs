@@ -79,13 +79,14 @@ public static readonly CagIsolatedStorageMgr instance = new CagIsolatedStorageMg
 		#region General
 		/// <summary>
 		/// Callers must pair this with CloseStorage, which saves any change; the Ex methods do both
-		/// around a single operation.
+		/// around a single operation. Other threads wait here until that CloseStorage.
 		/// </summary>
 		public bool OpenStorage()
 		{
-			lock(OpenLock)
+			Monitor.Enter(OpenLock);	// released by CloseStorage
 			{
 				m_ContentsModified = false;
+				m_Stream = null;
 
 				m_IsoStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
 				// The file may still be held open by another user of the store, so opening is
@@ -105,8 +106,7 @@ public static readonly CagIsolatedStorageMgr instance = new CagIsolatedStorageMg
 				}
 
 
-				// If all 20 tries fail, the stream is whatever a previous open left behind, so
-				// this check alone does not prove the file opened.
+				// If all 20 tries fail, the stream stays null and the file is left as it is.
 				if(m_Stream == null )
 					return false;
 
@@ -471,19 +471,27 @@ public static readonly CagIsolatedStorageMgr instance = new CagIsolatedStorageMg
 		/// </summary>
 		public void CloseStorage()
 		{
-			if(m_Stream != null )
+			try
 			{
-				if(m_ContentsModified == true)
+				if(m_Stream != null )
 				{
-					m_Stream.Seek(0, SeekOrigin.Begin);
-					m_Stream.SetLength(0); // clear out the stream
-					m_Document.Save(m_Stream);
+					if(m_ContentsModified == true)
+					{
+						m_Stream.Seek(0, SeekOrigin.Begin);
+						m_Stream.SetLength(0); // clear out the stream
+						m_Document.Save(m_Stream);
+					}
+					m_Stream.Close();
 				}
-				m_Stream.Close();
-			}
 
-			if(m_IsoStore != null)
-				m_IsoStore.Close();
+				if(m_IsoStore != null)
+					m_IsoStore.Close();
+			}
+			finally
+			{
+				if(Monitor.IsEntered(OpenLock))
+					Monitor.Exit(OpenLock);
+			}
 		}
 
 		IsolatedStorageFile m_IsoStore = null;

@@ -292,10 +292,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 foreach (string curFile in tempList)
                 {
                     // Blank entries are kept; any exception, such as an invalid path, is swallowed
-                    // and leaves the list partly pruned.
+                    // and leaves the list partly pruned. A config entry is "path,saveMode", and
+                    // only its path is looked for.
                     if (!CagStringUtils.IsBlank(curFile))
                     {
-                        if (!File.Exists(curFile))
+                        if (!File.Exists(this is CagMRUConfigFileModel ? curFile.Split(',')[0] : curFile))
                         {
                             m_MruList.Remove(curFile);
                         }

@@ -274,8 +274,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 					}
 				}
 			}
-			catch(System.Runtime.InteropServices.COMException)
+			catch(System.Runtime.InteropServices.COMException e)
 			{
+				CreateCOMObjects.HandleSessionError("Unable to acquire markers", e);
 				return;
 			}
 		}

@@ -624,6 +624,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 					Handles[numPorts++] = portModel.SourceHandle;
 			}
 			m_RunPortHandles = Handles;
+			m_RunPortCount = Handles.Length;
 			try
 			{
 				((IAgtAnalyzerControl2)CreateCOMObjects.GetAnalyzerControl()).SetPortGroup(m_RunPortHandles.Length, ref m_RunPortHandles);
@@ -631,6 +632,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			catch (System.Runtime.InteropServices.COMException)
 			{
 			}
+			UpdateObservers(this, new SagNumRunPortsChanged(m_RunPortCount, m_RunPortHandles));
 		}
 
 		/// <summary>
@@ -646,7 +648,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				if (m_RunPortHandles != null)
 				{
 					// The handle is appended without a duplicate check, so calling this twice puts
-					// it in the group twice. m_RunPortCount is not updated here.
+					// it in the group twice.
 					newPortGroupHandles = new int[m_RunPortHandles.Length + 1];
 					m_RunPortHandles.CopyTo(newPortGroupHandles, 0);
 				}
@@ -656,6 +658,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				}
 				newPortGroupHandles[newPortGroupHandles.Length - 1] = handle;
 				m_RunPortHandles = newPortGroupHandles;
+				m_RunPortCount = m_RunPortHandles.Length;
 				try
 				{
 					((IAgtAnalyzerControl2)CreateCOMObjects.GetAnalyzerControl()).SetPortGroup(m_RunPortHandles.Length, ref m_RunPortHandles);
@@ -721,6 +724,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				}
 				m_RunPortHandles = new int[ap.Count];
 				ap.CopyTo(m_RunPortHandles);
+				m_RunPortCount = ap.Count;
 				((IAgtAnalyzerControl2)CreateCOMObjects.GetAnalyzerControl()).SetPortGroup(m_RunPortHandles.Length, ref m_RunPortHandles);
 			}
 		}

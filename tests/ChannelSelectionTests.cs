@@ -164,6 +164,9 @@ namespace Communication.Tests
 			Assert.Equal(p1 + ":A " + p3 + ":", States(selection));
 			AnalyzerStandIn.RaisePortRemoved(p1);
 			Assert.Equal(p1 + ":A " + p3 + ":", States(selection));
+			// Until then the lost port has no model, so it gives no times.
+			Assert.Equal(long.MinValue, selection.MinActiveDataSourceTime());
+			Assert.Equal(long.MinValue, selection.MaxActiveDataSourceTime());
 			app.GlobalUpdate();
 			Assert.Equal(p3 + ":", States(selection));
 		}

@@ -69,6 +69,9 @@ namespace Communication.Tests
 			Assert.Equal("Tag,Address", columns.GetColumn(0).GetFieldString(0));
 			Assert.Equal("Length", columns.GetColumn(1).GetFieldString(1));
 			Assert.True(columns.GetColumn(1).FieldMap.FieldsDiffAcrossLevels);
+			// Asked for without the create flag, a missing level stays missing.
+			Assert.Null(columns.GetColumn(1).FieldMap.GetList(3, false));
+			Assert.Equal(new object[] { 0, 1 }, columns.GetColumn(1).FieldMap.Levels.ToArray());
 			Assert.Empty(recorder.Messages);
 
 			// Moves and edits; those that replace or drop a column are told.

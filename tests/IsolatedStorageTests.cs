@@ -1,4 +1,6 @@
+using System;
 using System.Drawing;
+using System.Threading.Tasks;
 using Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication;
 using Xunit;
 
@@ -31,6 +33,13 @@ namespace Communication.Tests
 			mgr.RemoveValueEx("J35", "Number");
 			Assert.False(mgr.HasValueEx("J35", "Number"));
 			Assert.Equal("Bus_A/Rate", mgr.CombinePaths("Bus A", "Rate"));
+
+			// Two threads at once: each one's changes are kept.
+			Action<string> fill = prefix => { for (int i = 0; i < 20; i++) mgr.SetValueEx("J35/Threads", prefix + i, "x"); };
+			Task.WaitAll(Task.Factory.StartNew(() => fill("A"), TaskCreationOptions.LongRunning), Task.Factory.StartNew(() => fill("B"), TaskCreationOptions.LongRunning));
+			for (int i = 0; i < 20; i++)
+				Assert.True(mgr.HasValueEx("J35/Threads", "A" + i) && mgr.HasValueEx("J35/Threads", "B" + i), "lost " + i);
+			mgr.RemoveValueEx("J35", "Threads");
 		}
 	}
 }

@@ -256,6 +256,7 @@ namespace Communication.Tests
 			pcm.MakeRunPort(a);
 			Assert.Equal(new[] { b, a }, (int[])pcm.RunPortHandles);
 			Assert.Equal(new[] { b, a }, PortGroup());
+			Assert.Equal(2, pcm.RunPortCount);
 
 			pcm.RemoveRunPort(b);
 			SagNumRunPortsChanged changed = (SagNumRunPortsChanged)recorder.Of<SagNumRunPortsChanged>()[0];
@@ -267,6 +268,7 @@ namespace Communication.Tests
 			pcm.ClearRunPort(a);
 			Assert.Empty((int[])pcm.RunPortHandles);
 			Assert.Empty(PortGroup());
+			Assert.Equal(0, pcm.RunPortCount);
 		}
 
 		[Fact]

@@ -158,6 +158,7 @@ namespace Communication.Tests
 		public void MruConfigFileListKeepsPathAndSaveMode()
 		{
 			ClearSection("J34Config");
+			string file = Path.GetTempFileName();
 			try
 			{
 				CagMRUConfigFileModel mru = new CagMRUConfigFileModel("MRUConfigFileModel", "J34Config");
@@ -168,9 +169,14 @@ namespace Communication.Tests
 				Assert.Equal(mru.MruList.ToArray(), new CagMRUConfigFileModel("MRUConfigFileModel", "J34Config").MruList.ToArray());
 				mru.RemoveFile("/cfg/two.vly");
 				Assert.Equal(new[] { "/cfg/one.vly,Save" }, mru.MruList.ToArray());
+				// Only entries whose file is gone are dropped.
+				mru.Add(file, "Open");
+				mru.UpdateMruList();
+				Assert.Equal(new[] { file + ",Open" }, mru.MruList.ToArray());
 			}
 			finally
 			{
+				File.Delete(file);
 				ClearSection("J34Config");
 			}
 		}
