@@ -35,6 +35,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				catch (ReflectionTypeLoadException)
 				{
 				}
+				catch (BadImageFormatException)
+				{
+				}
 			}
 		}
 

@@ -25,14 +25,15 @@ namespace Communication.Tests
 
 		private static string s_MixedFolder;
 
-		/// <summary>A protocol folder that holds the plug-in, a DLL with an abstract class of it, and a native library.</summary>
+		/// <summary>A protocol folder that holds the plug-ins, a DLL with an abstract class of it, and a native library.</summary>
 		private static string MixedFolder()
 		{
 			if (s_MixedFolder != null)
 				return s_MixedFolder;
 			string protocols = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mixed", "Protocols");
 			Directory.CreateDirectory(protocols);
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PciExpressProtocol.dll"), Path.Combine(protocols, "PciExpressProtocol.dll"), true);
+			foreach (string dll in new[] { "PciExpressHardware.dll", "PciExpressProtocol.dll" })
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dll), Path.Combine(protocols, dll), true);
 			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libshlwapi.so"), Path.Combine(protocols, "shlwapi.dll"), true);
 			AssemblyBuilder assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("ProtocolBase"), AssemblyBuilderAccess.Save, protocols);
 			TypeBuilder type = assembly.DefineDynamicModule("ProtocolBase", "ProtocolBase.dll").DefineType("ProtocolBase", TypeAttributes.Public | TypeAttributes.Abstract, Protocol().GetType());
@@ -97,6 +98,7 @@ namespace Communication.Tests
 				registry.WriteToRegistry(key, "ProtocolDirectory", MixedFolder());
 				instance.SetValue(null, null);
 				Assert.Equal(new[] { "PCI Express" }, CagProtocolMgr.GetInstance().ProtocolNames);
+				Assert.NotNull(((CagPluginMgr)Activator.CreateInstance(typeof(CagPluginMgr), true)).GetPlugin("AGT_MODULE_ONEPORT_PCIEXPRESS_X8"));
 
 				// Cancelling the dialog leaves a manager without protocols while the program exits.
 				registry.WriteToRegistry(key, "ProtocolDirectory", System.IO.Path.Combine(installed, "moved"));
