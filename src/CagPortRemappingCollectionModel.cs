@@ -78,6 +78,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		/// </summary>
 		public void Copy(CagPortRemappingCollectionModel rhs)
 		{
+			m_PositionalChannelMappingByProtocol = null;	// the four maps are rebuilt from the new entries
 		}
 
 		/// <summary>

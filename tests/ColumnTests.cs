@@ -143,6 +143,17 @@ namespace Communication.Tests
 			viewer = Viewer(6, 7, 8, 9);
 			viewer.LoadPropertiesFromFile(m_File, false, true, false, false, false);
 			Assert.Equal("101/6: Tag | 101/7: Tag | 101/8: Tag | 101/9: Tag | Type", Headers(viewer.PacketColumnModel));
+
+			// A column over two saved ports, loaded where only the second is left, keeps that port.
+			viewer = Viewer(1, 2, 3);
+			CagColumn pair = viewer.PacketColumnModel.AddColumn(0, "Tag", ViewerHost.Pcie, viewer.ChannelSelectionModel.PortSelectionList);
+			pair.SetDistributedChannelSelection(ViewerHost.Pcie, ViewerHost.Ports[0], true, true);
+			pair.PortSelectionList.SetPortSelectionState(ViewerHost.Ports[1], true, true);
+			viewer.SavePropertiesToFile(m_File, false, true, false, false, false);
+			viewer = Viewer(2);
+			viewer.LoadPropertiesFromFile(m_File, false, true, false, false, false);
+			Assert.Equal("Tag", Headers(viewer.PacketColumnModel));
+			Assert.True(viewer.PacketColumnModel.GetColumn(0).ActiveChannel(ViewerHost.Ports[0], 1));
 		}
 
 		[Fact]
