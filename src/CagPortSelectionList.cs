@@ -143,7 +143,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 						// CR786 was erroneously enabling channel B search.
 						if ((false == chanAActive) || (true == chanBActive) || (null == portModel) || (true == portModel.ChannelIndexValid(0)))
 						{
-							// An extra saved port can fall back onto a current port that a remapped one already took; the remapped one keeps it.
+							// An extra saved port can fall back onto a current port that a remapped one
+							// already took; the remapped one keeps it.
 							if (null != PortHashTable && null != portModel && !PortHashTable.ContainsKey(portModel.SourceHandle))
 								PortHashTable.Add(portModel.SourceHandle, new CagPortSelectionState(portModel.SourceHandle, chanAActive, chanBActive));
 						}
