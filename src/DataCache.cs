@@ -646,8 +646,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     {
                         timeStampDelta = ((DecodedPacket)indexItem.Previous.Item).Timestamp;
                     }
-                    SourceID link = (SourceID)this.m_linkToKey[indexItem];
-                    TreeRow treeRow = TreeRow.NewTreeRow(link, (DecodedPacket)indexItem.Item, link.TransactionLevel, indexItem.Expanded, timeStampDelta);
+                    SourceID rowID = (SourceID)this.m_linkToKey[indexItem];
+                    TreeRow treeRow = TreeRow.NewTreeRow(rowID, (DecodedPacket)indexItem.Item, rowID.TransactionLevel, indexItem.Expanded, timeStampDelta);
                     visibleRows.Add(treeRow);
                 }
             }
@@ -676,16 +676,16 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 {
                     timeStampDelta = ((DecodedPacket)currItem.Previous.Item).Timestamp;
                 }
-                SourceID link = null;
+                SourceID rowID = null;
 
                 if (currItem != null)
                 {
-                    link = (SourceID)this.m_linkToKey[currItem];
-                    TreeRow treeRow = TreeRow.NewTreeRow(link, (DecodedPacket)currItem.Item, link.TransactionLevel, currItem.Expanded, timeStampDelta);
+                    rowID = (SourceID)this.m_linkToKey[currItem];
+                    TreeRow treeRow = TreeRow.NewTreeRow(rowID, (DecodedPacket)currItem.Item, rowID.TransactionLevel, currItem.Expanded, timeStampDelta);
                     visibleRows.Add(treeRow);
                 }
 
-                if (currItem != null && currItem.ChildRecords != null && ExpandedRows.Contains(link))
+                if (currItem != null && currItem.ChildRecords != null && ExpandedRows.Contains(rowID))
                 {
                     currItem = currItem.ChildRecords.HeadLink;
                 }
@@ -724,15 +724,15 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             LinkItem currItem = (LinkItem)Dictionary[fromKey];
             for (index = 0; index < numberOfRows; index++)
             {
-                SourceID link = null;
+                SourceID rowID = null;
 
                 if (currItem != null)
                 {
-                    link = (SourceID)this.m_linkToKey[currItem];
-                    allLevelVisibleRows.Add(link);
+                    rowID = (SourceID)this.m_linkToKey[currItem];
+                    allLevelVisibleRows.Add(rowID);
                 }
 
-                if (currItem != null && currItem.ChildRecords != null && ExpandedRows.Contains(link))
+                if (currItem != null && currItem.ChildRecords != null && ExpandedRows.Contains(rowID))
                 {
                     currItem = currItem.ChildRecords.HeadLink;
                 }
@@ -887,19 +887,19 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             // lands on D. Reaching the end first leaves the point unchanged.
             for (index = 0; index <= displacement; index++)
             {
-                SourceID link = null;
+                SourceID rowID = null;
                 if (indexItem != null)
                 {
-                 link = (SourceID)this.m_linkToKey[indexItem];
+                 rowID = (SourceID)this.m_linkToKey[indexItem];
                 }
                 if (index == displacement && indexItem != null)
                 {
-                    ReferencePoint = link;
+                    ReferencePoint = rowID;
                     returnValue = true;
                     break;
                 }
 
-                if (indexItem != null && indexItem.ChildRecords != null && ExpandedRows.Contains(link))
+                if (indexItem != null && indexItem.ChildRecords != null && ExpandedRows.Contains(rowID))
                 {
                     indexItem = indexItem.ChildRecords.HeadLink;
                 }
@@ -957,8 +957,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     {
                         timeStampDelta = ((DecodedPacket)indexItem.Previous.Item).Timestamp;
                     }
-                    SourceID link = (SourceID)this.m_linkToKey[indexItem];
-                    TreeRow treeRow = TreeRow.NewTreeRow(link, (DecodedPacket)indexItem.Item, link.TransactionLevel, indexItem.Expanded, timeStampDelta);
+                    SourceID rowID = (SourceID)this.m_linkToKey[indexItem];
+                    TreeRow treeRow = TreeRow.NewTreeRow(rowID, (DecodedPacket)indexItem.Item, rowID.TransactionLevel, indexItem.Expanded, timeStampDelta);
                     array.Add(treeRow);
                 }
                 index++;
@@ -1005,8 +1005,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 {
                     if (thisItem != null)
                     {
-                        SourceID link = (SourceID)this.m_linkToKey[thisItem];
-                        GetPacketInfo(link, ref numChildElements);
+                        SourceID rowID = (SourceID)this.m_linkToKey[thisItem];
+                        GetPacketInfo(rowID, ref numChildElements);
                     }
                 }
             }
