@@ -101,11 +101,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         public DataCache AddNewDataCache()
         {
             DataCache cache = new DataCache(this.maxItemsAllowedPerCache, this);
-            int count = this.nextPageKey++;
+            int pageKey = this.nextPageKey++;
             // false records backward direction on the master, so if the master is full, OnInsert
             // drops its tail page rather than the head.
-            this.masterCacheList[count, false] = cache;
-            this.masterCacheList.MoveToHead(count);
+            this.masterCacheList[pageKey, false] = cache;
+            this.masterCacheList.MoveToHead(pageKey);
             activeCache = cache;
             return activeCache;
         }
