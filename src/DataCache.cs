@@ -375,8 +375,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             // Null is rejected because Hashtable lookups throw on a null key.
             if (key == null) return false;
 
-            bool returnValue = Dictionary.Contains(key);
-            return returnValue;
+            return Dictionary.Contains(key);
         }
 
         /// <summary>
@@ -963,8 +962,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 }
                 index++;
             }
-            bool returnValue = (index > 0);
-            return returnValue;
+            return (index > 0);
         }
 
         /// <summary>
@@ -1010,8 +1008,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     }
                 }
             }
-            bool returnValue = (numChildElements > 0);
-            return returnValue;
+            return (numChildElements > 0);
         }
 
         /// <summary>
