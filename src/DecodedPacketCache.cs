@@ -85,21 +85,21 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     // reads back as null and is not in the recency list.
                     if(PacketHash.ContainsKey(key) && PacketHash[key] != null)
                     {
-                        ListEntry tmp = Top;
+                        ListEntry oldTop = Top;
                         ListEntry e = (ListEntry) PacketHash[key];
                         // A hit moves the entry to Top, so Bottom always holds the least recently
                         // read or written entry, which is the next one evicted.
                         Top = e;
-                        if (Top != tmp)
+                        if (Top != oldTop)
                         {
                             if (e == Bottom)
                             {
                                 Bottom = Bottom.Previous;
                                 Bottom.Next = null;
                                 if(Bottom.Previous == null) Bottom.Previous = e;
-                                e.Next = tmp;
+                                e.Next = oldTop;
                                 e.Previous = null;
-                                tmp.Previous = e;
+                                oldTop.Previous = e;
                             }
                             else
                             {
@@ -108,8 +108,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                                 if(e.Next != null)
                                     e.Next.Previous = e.Previous;
                                 e.Previous = null;
-                                e.Next = tmp;
-                                if(tmp != null)tmp.Previous = e;
+                                e.Next = oldTop;
+                                if(oldTop != null)oldTop.Previous = e;
                                 if(Bottom == null) Bottom = e;
                             }
                         }
