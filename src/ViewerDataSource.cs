@@ -103,7 +103,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		{
 			get
 			{
-				SourceID lastID = _wrapper.EndSourceID;;
+				SourceID lastID = _wrapper.EndSourceID;
 				DataCache cache = cacheCollection.ActiveCache;
 				if(cache.ContainsChildren(lastID))
 				{
@@ -137,7 +137,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				long timeStamp = long.MinValue;
 				int newSrcHandle = -1;
 				int pckNr = -1;
-				if(Wrapper.GetOneRecord((int)srcHandle, recNum, ref tmpList, transactionLevel, true, m_ViewerModel.GetTransFieldsUpper(transactionLevel), m_ViewerModel.GetTransFieldsLower(transactionLevel)))
+				if(Wrapper.GetOneRecord(srcHandle, recNum, ref tmpList, transactionLevel, true, m_ViewerModel.GetTransFieldsUpper(transactionLevel), m_ViewerModel.GetTransFieldsLower(transactionLevel)))
 				{
 					if(tmpList.Count > 0)
 					{
@@ -553,7 +553,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
 				outString.Flush();
 				outString.Close();
-				return(outString_line.ToString());
+				return(outString_line);
 			}
 			else
 			{
