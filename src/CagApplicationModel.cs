@@ -101,7 +101,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 			// Self-assignment is skipped so a model is never copied onto itself.
 			if(lhs != rhs) {
 				lhs.Copy(rhs);
-				base.ShallowAssignment((CagModelBase) lhs, (CagModelBase) rhs);
+				base.ShallowAssignment(lhs, rhs);
 			} // if
 		} // ShallowAssignment
 
@@ -111,7 +111,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
 			if(lhsCast != rhsCast) {
 				lhsCast.Copy(rhsCast);
-				base.ShallowAssignment((CagModelBase) lhsCast, (CagModelBase) rhsCast);
+				base.ShallowAssignment(lhsCast, rhsCast);
 			} // if
 		} // ShallowAssignment
 
@@ -294,11 +294,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
         #region general purpose private and protected members
 
-        long                    m_TimestampOrigin = (long) 0;
-		string					m_SessionLabel = (string) "";
+        long                    m_TimestampOrigin = 0;
+		string					m_SessionLabel = "";
         int                     m_ApplicationRunState = (int) 0;
 		string					m_ApplicationXMLString = "";
-		int						m_SessionHandle = (int) 0;
+		int						m_SessionHandle = 0;
 		EAgtMultiframeFlag[]	m_MultiframeFlagMapping = new EAgtMultiframeFlag[4];
 		Array					m_RunPorts = new int[]{};
 

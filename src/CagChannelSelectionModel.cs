@@ -358,7 +358,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
             Array activeSourceArray = GetActiveDataSourceArray();
             if ((activeSourceArray != null) && (srcArray != null)) {
                 foreach(int src in srcArray) {
-                    CagPortModel portModel = (CagPortModel) m_PortCollectionModel.GetPortModel(src);
+                    CagPortModel portModel = m_PortCollectionModel.GetPortModel(src);
                     // Both handle kinds are checked because the active array holds mapped data
                     // source handles, with raw handles only where no port model exists. A handle
                     // in srcArray with no port model (a removed port) is skipped.

@@ -20,8 +20,7 @@ public class CagMarkerModel : CagModelBase
 	/// through its setters.
 	/// </summary>
 	private bool m_MakeHostCOMCalls = false;
-	private
-	int m_MarkerHandle = Int32.MinValue;
+	private int m_MarkerHandle = Int32.MinValue;
 	private Color m_BG_Color = Color.FromArgb(0, 0, 0);
 	private Color m_FG_Color = Color.FromArgb(0, 0, 0);
 	private bool m_MarkerMoveable = false;
@@ -110,7 +109,7 @@ public class CagMarkerModel : CagModelBase
 		if (lhs != rhs)
 		{
 			lhs.Copy(rhs);
-			base.ShallowAssignment((CagModelBase) lhs, (CagModelBase) rhs);
+			base.ShallowAssignment(lhs, rhs);
 		}
 	}
 
@@ -126,7 +125,7 @@ public class CagMarkerModel : CagModelBase
 		if (localLhs != localRhs)
 		{
 			localLhs.Copy(localRhs);
-			base.ShallowAssignment((CagModelBase) localLhs, (CagModelBase) localRhs);
+			base.ShallowAssignment(localLhs, localRhs);
 		}
 	}
 
@@ -138,12 +137,11 @@ public class CagMarkerModel : CagModelBase
 	{
 		if (bCopyModelData)
 		{
-			return (CagModelBase) new
-			CagMarkerModel(this);
+			return new CagMarkerModel(this);
 		}
 		else
 		{
-			return (CagModelBase) new CagMarkerModel(m_strInternalModelName, m_MarkerHandle);
+			return new CagMarkerModel(m_strInternalModelName, m_MarkerHandle);
 		}
 	}
 
@@ -883,7 +881,7 @@ public class CagMarkerModel : CagModelBase
         if ( obj.GetType() != this.GetType() )
         throw new System.ArgumentException( "object of different types not supported to be compared." );
 
-        CagMarkerModel lhs_marker = (CagMarkerModel) this;
+        CagMarkerModel lhs_marker = this;
         CagMarkerModel rhs_marker = (CagMarkerModel) obj;
 
         return lhs_marker.m_MarkerName.CompareTo( rhs_marker.m_MarkerName );

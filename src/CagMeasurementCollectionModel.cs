@@ -71,7 +71,7 @@ public class CagMeasurementCollectionModel : CagModelBase, IagObserver
 		if (lhs != rhs)
 		{
 			lhs.Copy(rhs);
-			base.ShallowAssignment((CagModelBase) lhs, (CagModelBase) rhs);
+			base.ShallowAssignment(lhs, rhs);
 		}
 	}
 
@@ -83,7 +83,7 @@ public class CagMeasurementCollectionModel : CagModelBase, IagObserver
 		if (localLhs != localRhs)
 		{
 			localLhs.Copy(localRhs);
-			base.ShallowAssignment((CagModelBase) localLhs, (CagModelBase) localRhs);
+			base.ShallowAssignment(localLhs, localRhs);
 		}
 	}
 
@@ -91,13 +91,11 @@ public class CagMeasurementCollectionModel : CagModelBase, IagObserver
 	{
 		if (bCopyModelData)
 		{
-			return (CagModelBase) new
-			CagMeasurementCollectionModel(this);
+			return new CagMeasurementCollectionModel(this);
 		}
 		else
 		{
-			return (CagModelBase) new
-			CagMeasurementCollectionModel(m_strInternalModelName, m_PortCollectionModel);
+			return new CagMeasurementCollectionModel(m_strInternalModelName, m_PortCollectionModel);
 		}
 	}
 

@@ -273,7 +273,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		/// </summary>
 		public void CloseAllFilePorts()
 		{
-			AgtAnalyzerSource source = (AgtAnalyzerSource)CreateCOMObjects.GetAnalyzerSource();
+			AgtAnalyzerSource source = CreateCOMObjects.GetAnalyzerSource();
 			// Walks backwards because RemovePort takes the model out of ChildrenModels while it is
 			// being indexed.
 			for (int i=ChildrenModels.Count-1; i>=0; i--)

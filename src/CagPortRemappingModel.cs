@@ -157,14 +157,14 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			//
 			if (bCopyModelData == true)
 			{
-				return (CagModelBase) new CagPortRemappingModel(this);
+				return new CagPortRemappingModel(this);
 			}
 			else
 			{
 
 				// Without model data only the internal name carries over, and the numbers keep
 				// their int.MinValue defaults.
-				return (CagModelBase) new CagPortRemappingModel(this.m_strInternalModelName);
+				return new CagPortRemappingModel(this.m_strInternalModelName);
 			}
 		}
 		#endregion Constructor and member functions
