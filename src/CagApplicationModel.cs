@@ -140,14 +140,14 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 		public override void LinkModelObservers() { MakeHostNofityAttachments(); }
 
 		/// <summary>
-		/// If the analyzer control throws a COMException the run state falls back to 0; a failure
+		/// If the analyzer control throws a COMException the run state falls back to idle; a failure
 		/// from the session connection is not caught here.
 		/// </summary>
 		public override void CreateIndependentModelData() {
 		    try {
                 m_ApplicationRunState = ((IAgtAnalyzerControl2) CreateCOMObjects.GetAnalyzerControl()).GetAnalyzerGroupRunValue();
 	        } catch(COMException) {
-		        m_ApplicationRunState = (int) 0;
+		        m_ApplicationRunState = RUNSTATE.RUNSTATE_IDLE;
 	        }
 
 			AgtTestSession session = CreateCOMObjects.ConnectSession();
@@ -296,7 +296,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
         long                    m_TimestampOrigin = 0;
 		string					m_SessionLabel = "";
-        int                     m_ApplicationRunState = (int) 0;
+        int                     m_ApplicationRunState = RUNSTATE.RUNSTATE_IDLE;
 		string					m_ApplicationXMLString = "";
 		int						m_SessionHandle = 0;
 		EAgtMultiframeFlag[]	m_MultiframeFlagMapping = new EAgtMultiframeFlag[4];
