@@ -193,7 +193,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
         #region IagObserver implementation
 
-        public void UpdateMVC(object o1, object o2) { }
+        public void UpdateMVC(object sender, object message) { }
 
         #endregion
 

@@ -466,12 +466,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
         #region IagObserver implementation
 
-        public void UpdateMVC(object o1, object o2) {
+        public void UpdateMVC(object sender, object message) {
             // A global update drops selections whose port no longer exists, while finished port
             // changes add selections for new ports.
-            if(o2 is SagGlobalUpdate) {
+            if(message is SagGlobalUpdate) {
                 ValidateModel();
-            } else if(o2 is SagPortChangesCompleted) {
+            } else if(message is SagPortChangesCompleted) {
                 AddNewSources();
             }
         } // UpdateMVC

@@ -165,7 +165,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
     #region Implement IagObserver
     //======================================================================
-    public void UpdateMVC(Object o1, Object o2)
+    public void UpdateMVC(Object sender, Object message)
     {
     }
     #endregion

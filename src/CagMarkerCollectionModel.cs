@@ -957,20 +957,20 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		//-------------------------------------------------------------------
 		// respond to the the observered actions
 		//-------------------------------------------------------------------
-		public void UpdateMVC(object o1, object o2)
+		public void UpdateMVC(object sender, object message)
 		{
-			if (o2 is SagCorrelationHandleChanged)
+			if (message is SagCorrelationHandleChanged)
 			{
 				AcquireMarkerInfo();
 			}
-			else if (o2 is SagAnalyzerNewAcqDataReady)
+			else if (message is SagAnalyzerNewAcqDataReady)
 			{
 				AcquireMarkerInfo();
 				// The -1 and 0 go into SagNumMarkersChanged unchanged; observers are told after
 				// the reload so they read the new count.
 				UpdateObservers(this, new SagNumMarkersChanged(CorrelationGroup, -1, 0));
 			}
-			else if (o2 is SagPortChangesCompleted)
+			else if (message is SagPortChangesCompleted)
 			{
 				AcquireMarkerInfo();
 				UpdateObservers(this, new SagNumMarkersChanged(CorrelationGroup, -1, 0));

@@ -265,17 +265,17 @@ public class CagMeasurementCollectionModel : CagModelBase, IagObserver
 	/// A global update, new acquisition data or finished port changes each trigger a full reread of
 	/// the measurements; any other notification is ignored.
 	/// </summary>
-	public void UpdateMVC(object o1, object o2)
+	public void UpdateMVC(object sender, object message)
 	{
-		if (o2 is SagGlobalUpdate)
+		if (message is SagGlobalUpdate)
 		{
 			AcquireMeasurementInfo();
 		}
-		else if (o2 is SagAnalyzerNewAcqDataReady)
+		else if (message is SagAnalyzerNewAcqDataReady)
 		{
 			AcquireMeasurementInfo();
 		}
-		else if (o2 is SagPortChangesCompleted)
+		else if (message is SagPortChangesCompleted)
 		{
 			AcquireMeasurementInfo();
 		}

@@ -1121,7 +1121,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		/// <summary>
 		/// MVC update routine
 		/// </summary>
-		public void UpdateMVC(object o1, object o2)
+		public void UpdateMVC(object sender, object message)
 		{
 		}
 		/// <summary>
