@@ -224,10 +224,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 					// ModuleType is only known after ObtainSourceType. The feature counts only
 					// when the plugin returns a boolean true.
 					IAnalyzerHardware idev = CagPluginMgr.GetInstance().GetPlugin(ModuleType.ToString());
-					object experiment = idev.GetFeature("Realtime Statistics Visible");
-					if (experiment != null)
+					object featureValue = idev.GetFeature("Realtime Statistics Visible");
+					if (featureValue != null)
 					{
-						if ((bool)experiment)
+						if ((bool)featureValue)
 							return true;
 					}
 				}
@@ -533,12 +533,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			{
 				try 
 				{
-					int m_Num;
-					int m_Port;		
+					int moduleNum;
+					int portNum;		
 
-					((IAgtPortSelector)CreateCOMObjects.GetPortSelector()).GetPortDetails(SourceHandle, out m_Num, out m_Port);
-					m_ModuleNum = m_Num;
-					m_PortNum = m_Port;
+					((IAgtPortSelector)CreateCOMObjects.GetPortSelector()).GetPortDetails(SourceHandle, out moduleNum, out portNum);
+					m_ModuleNum = moduleNum;
+					m_PortNum = portNum;
 				}
 				catch (System.Runtime.InteropServices.COMException)
 				{}
