@@ -26,14 +26,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         public int MarkerHandle;
         public string Comment;
 
-        /// <summary>
-        /// The parameter named Name_p holds the comment text.
-        /// </summary>
-        public SagMarkerCommentChanged(int corrGroup_p, int markerHandle_p, string Name_p)
+        public SagMarkerCommentChanged(int corrGroup_p, int markerHandle_p, string Comment_p)
         {
             this.CorrelationGroup = corrGroup_p;
             this.MarkerHandle = markerHandle_p;
-            this.Comment = Name_p;
+            this.Comment = Comment_p;
         }
     }
     /// <summary>
@@ -125,14 +122,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         public int MarkerHandle;
         public bool AllowComments;
 
-        /// <summary>
-        /// The parameter named AllowDelete_p sets AllowComments, not AllowDelete.
-        /// </summary>
-        public SagMarkerAllowCommentsChanged(int corrGroup_p, int markerHandle_p, bool AllowDelete_p)
+        public SagMarkerAllowCommentsChanged(int corrGroup_p, int markerHandle_p, bool AllowComments_p)
 		{
 			this.CorrelationGroup = corrGroup_p;
 			this.MarkerHandle = markerHandle_p;
-			this.AllowComments = AllowDelete_p;
+			this.AllowComments = AllowComments_p;
 		}
 	}
 	/// <summary>
