@@ -122,14 +122,14 @@ public class CagMeasurementCollectionModel : CagModelBase, IagObserver
 			return;
 		}
 
-		int dummyHandle = 0;
+		int numMeasurements = 0;
 		RemoveAll();
 
 		Array measurementHandleArray = null;
 		try
 		{
 			AgtMarker markerObj = CreateCOMObjects.GetMarker();
-			markerObj.ListNumMeasurements( corrGroup, ref dummyHandle, ref measurementHandleArray );
+			markerObj.ListNumMeasurements( corrGroup, ref numMeasurements, ref measurementHandleArray );
 			if (measurementHandleArray != null)
 			{
 				CagMeasurementModel measModel;
