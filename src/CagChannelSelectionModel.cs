@@ -194,7 +194,6 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
                 // A new source starts with both selection flags true and is added only if its
                 // handle is not already present, so duplicates are never created.
                 m_PortSelectionList.PortArrayList.Add(new CagPortSelectionState(SourceHandle, true, true));
-                CagPortSelectionState ps = GetPortSelectionState(SourceHandle);
                 UpdateHost();
                 UpdateObservers(this, new SagChannelSelectionChanged());
             } // if

@@ -446,8 +446,7 @@ public class CagMarkerModel : CagModelBase
 		get
 		{
 			// Arithmetic shift, so the sign is kept: a time of -1 gives -1 here.
-			int upper = (int)(m_MarkerTime >> 32);
-			return upper;
+			return (int)(m_MarkerTime >> 32);
 		}
 	}
 
@@ -457,8 +456,7 @@ public class CagMarkerModel : CagModelBase
 		{
 			// The cast keeps the low 32 bits as a signed int, so 0x00000001FFFFFFFF gives -1 here
 			// and 1 in MarkerTimeUpper.
-			int lower = (int)(m_MarkerTime & 0xFFFFFFFF);
-			return lower;
+			return (int)(m_MarkerTime & 0xFFFFFFFF);
 		}
 	}
 

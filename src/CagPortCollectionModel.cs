@@ -490,8 +490,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				if (port.IsPort == 1 && port.SourceString == portModel.SlaveFileSourceString)
 				{
 					port.SlaveFilePort = portModel;
-					int refhandle = port.SourceHandle;
-					return refhandle;
+					return port.SourceHandle;
 				}
 			}
 			return(-1);

@@ -98,8 +98,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		{
 			if (m_ChannelColorMapping.ContainsKey(channelName))
 			{
-				Color color = (Color) m_ChannelColorMapping[channelName];
-				return color;
+				return (Color) m_ChannelColorMapping[channelName];
 			}
 			// An unknown channel takes a new colour on every call, so the same name can get
 			// different colours unless the caller keeps the result.

@@ -519,8 +519,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 					m_moduleType = moduleType;
 
 					// Protocol is related through the advisor's moduletype
-					string moduleTypeString = moduleType.ToString();
-					m_ProtocolName = CagPluginMgr.GetInstance().GetProtocolName(moduleTypeString);
+					m_ProtocolName = CagPluginMgr.GetInstance().GetProtocolName(moduleType.ToString());
 				}
 				catch (System.Runtime.InteropServices.COMException)
 				{}
@@ -564,8 +563,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
 		public IAnalyzerHardware GetAnalyzerHardware()
 		{
-			IAnalyzerHardware idev = CagPluginMgr.GetInstance().GetPlugin(ModuleType.ToString());
-			return idev;
+			return CagPluginMgr.GetInstance().GetPlugin(ModuleType.ToString());
 		}
 
 		public void ObtainPortSpeed()
