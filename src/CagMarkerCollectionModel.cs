@@ -434,13 +434,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 							// record number; e.g. handle 2, record 5 gives 2<<32 + 5 = 8589934597.
 							// A negative record number borrows from the high half, so the key must
 							// be built the same way wherever lookAheadHash is filled.
-							long y = marker.MarkerSourceHandle;
-							y = y << 32;
-							y += marker.MarkerTriggerPacket;
+							long packetKey = marker.MarkerSourceHandle;
+							packetKey = packetKey << 32;
+							packetKey += marker.MarkerTriggerPacket;
 							// A marker whose time ties this packet is only taken as Before/On when
 							// its own packet is not among the packets in lookAheadHash; otherwise
 							// it is left in the temp copy for that packet to claim.
-							if(!lookAheadHash.ContainsKey(y))
+							if(!lookAheadHash.ContainsKey(packetKey))
 							{
 								// Before or onmarker 
 								if(markerPosition == MarkerPositionEnum.Before)
@@ -483,10 +483,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 						}
 						else if( marker.MarkerTime == nTime)
 						{
-							long y = marker.MarkerDetailsSourceHandle;
-							y = y << 32; 
-							y += marker.MarkerDetailsRecordNumber;
-							if(!lookAheadHash.ContainsKey(y))
+							long packetKey = marker.MarkerDetailsSourceHandle;
+							packetKey = packetKey << 32; 
+							packetKey += marker.MarkerDetailsRecordNumber;
+							if(!lookAheadHash.ContainsKey(packetKey))
 							{
 								// Before or on marker
 								if(markerPosition == MarkerPositionEnum.Before)
@@ -624,10 +624,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 						}
 						else if( marker.SpecialMarkerTime == nTime)
 						{
-							long y = marker.MarkerSourceHandle;
-							y = y << 32;
-							y += marker.MarkerTriggerPacket;
-							if(!lookAheadHash.ContainsKey(y))
+							long packetKey = marker.MarkerSourceHandle;
+							packetKey = packetKey << 32;
+							packetKey += marker.MarkerTriggerPacket;
+							if(!lookAheadHash.ContainsKey(packetKey))
 							{
 								// Before or onmarker 
 								if(markerPosition == MarkerPositionEnum.Before)
@@ -668,10 +668,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 						}
 						else if( marker.MarkerTime == nTime)
 						{
-							long y = marker.MarkerDetailsSourceHandle;
-							y = y << 32; 
-							y += marker.MarkerDetailsRecordNumber;
-							if(!lookAheadHash.ContainsKey(y))
+							long packetKey = marker.MarkerDetailsSourceHandle;
+							packetKey = packetKey << 32; 
+							packetKey += marker.MarkerDetailsRecordNumber;
+							if(!lookAheadHash.ContainsKey(packetKey))
 							{
 								// Before or on marker
 								if(markerPosition == MarkerPositionEnum.Before)
