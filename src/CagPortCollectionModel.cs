@@ -1013,13 +1013,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		{	
 			if (NumChildrenModels > 0)
 			{
-				foreach (CagPortModel pcm in ChildrenModels)	
+				foreach (CagPortModel port in ChildrenModels)	
 				{
-					if (pcm.IsPort==0)
+					if (port.IsPort==0)
 					{	
 						return true;
 					}
-					else if (pcm.SlaveFilePort!=null)
+					else if (port.SlaveFilePort!=null)
 					{	
 						return true;
 					}
@@ -1034,16 +1034,16 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			fileToSave = Path.Combine(Path.GetDirectoryName(fileToSave), Path.GetFileNameWithoutExtension(fileToSave));
 			if (NumChildrenModels > 0)
 			{
-				foreach (CagPortModel pcm in ChildrenModels)	
+				foreach (CagPortModel port in ChildrenModels)	
 				{
 					string expFile = string.Empty;
-					if (pcm.IsPort==0)
+					if (port.IsPort==0)
 					{	
-						expFile = pcm.FileName;
+						expFile = port.FileName;
 					}
-					else if (pcm.SlaveFilePort != null)
+					else if (port.SlaveFilePort != null)
 					{	
-						expFile = pcm.SlaveFilePort.FileName;
+						expFile = port.SlaveFilePort.FileName;
 					}
 					if (expFile != string.Empty)
 					{
