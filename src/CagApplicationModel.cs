@@ -101,7 +101,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 			// Self-assignment is skipped so a model is never copied onto itself.
 			if(lhs != rhs) {
 				lhs.Copy(rhs);
-				base.ShallowAssignment((CagModelBase) lhs, (CagModelBase) rhs);
+				base.ShallowAssignment(lhs, rhs);
 			} // if
 		} // ShallowAssignment
 
@@ -111,7 +111,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
 			if(lhsCast != rhsCast) {
 				lhsCast.Copy(rhsCast);
-				base.ShallowAssignment((CagModelBase) lhsCast, (CagModelBase) rhsCast);
+				base.ShallowAssignment(lhsCast, rhsCast);
 			} // if
 		} // ShallowAssignment
 
@@ -140,14 +140,14 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 		public override void LinkModelObservers() { MakeHostNofityAttachments(); }
 
 		/// <summary>
-		/// If the analyzer control throws a COMException the run state falls back to 0; a failure
+		/// If the analyzer control throws a COMException the run state falls back to idle; a failure
 		/// from the session connection is not caught here.
 		/// </summary>
 		public override void CreateIndependentModelData() {
 		    try {
                 m_ApplicationRunState = ((IAgtAnalyzerControl2) CreateCOMObjects.GetAnalyzerControl()).GetAnalyzerGroupRunValue();
 	        } catch(COMException) {
-		        m_ApplicationRunState = (int) 0;
+		        m_ApplicationRunState = RUNSTATE.RUNSTATE_IDLE;
 	        }
 
 			AgtTestSession session = CreateCOMObjects.ConnectSession();
@@ -193,7 +193,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
         #region IagObserver implementation
 
-        public void UpdateMVC(object o1, object o2) { }
+        public void UpdateMVC(object sender, object message) { }
 
         #endregion
 
@@ -294,11 +294,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
         #region general purpose private and protected members
 
-        long                    m_TimestampOrigin = (long) 0;
-		string					m_SessionLabel = (string) "";
-        int                     m_ApplicationRunState = (int) 0;
+        long                    m_TimestampOrigin = 0;
+		string					m_SessionLabel = "";
+        int                     m_ApplicationRunState = RUNSTATE.RUNSTATE_IDLE;
 		string					m_ApplicationXMLString = "";
-		int						m_SessionHandle = (int) 0;
+		int						m_SessionHandle = 0;
 		EAgtMultiframeFlag[]	m_MultiframeFlagMapping = new EAgtMultiframeFlag[4];
 		Array					m_RunPorts = new int[]{};
 

@@ -194,7 +194,6 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
                 // A new source starts with both selection flags true and is added only if its
                 // handle is not already present, so duplicates are never created.
                 m_PortSelectionList.PortArrayList.Add(new CagPortSelectionState(SourceHandle, true, true));
-                CagPortSelectionState ps = GetPortSelectionState(SourceHandle);
                 UpdateHost();
                 UpdateObservers(this, new SagChannelSelectionChanged());
             } // if
@@ -358,7 +357,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
             Array activeSourceArray = GetActiveDataSourceArray();
             if ((activeSourceArray != null) && (srcArray != null)) {
                 foreach(int src in srcArray) {
-                    CagPortModel portModel = (CagPortModel) m_PortCollectionModel.GetPortModel(src);
+                    CagPortModel portModel = m_PortCollectionModel.GetPortModel(src);
                     // Both handle kinds are checked because the active array holds mapped data
                     // source handles, with raw handles only where no port model exists. A handle
                     // in srcArray with no port model (a removed port) is skipped.
@@ -466,12 +465,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
         #region IagObserver implementation
 
-        public void UpdateMVC(object o1, object o2) {
+        public void UpdateMVC(object sender, object message) {
             // A global update drops selections whose port no longer exists, while finished port
             // changes add selections for new ports.
-            if(o2 is SagGlobalUpdate) {
+            if(message is SagGlobalUpdate) {
                 ValidateModel();
-            } else if(o2 is SagPortChangesCompleted) {
+            } else if(message is SagPortChangesCompleted) {
                 AddNewSources();
             }
         } // UpdateMVC

@@ -71,7 +71,7 @@ public class CagMeasurementCollectionModel : CagModelBase, IagObserver
 		if (lhs != rhs)
 		{
 			lhs.Copy(rhs);
-			base.ShallowAssignment((CagModelBase) lhs, (CagModelBase) rhs);
+			base.ShallowAssignment(lhs, rhs);
 		}
 	}
 
@@ -83,7 +83,7 @@ public class CagMeasurementCollectionModel : CagModelBase, IagObserver
 		if (localLhs != localRhs)
 		{
 			localLhs.Copy(localRhs);
-			base.ShallowAssignment((CagModelBase) localLhs, (CagModelBase) localRhs);
+			base.ShallowAssignment(localLhs, localRhs);
 		}
 	}
 
@@ -91,13 +91,11 @@ public class CagMeasurementCollectionModel : CagModelBase, IagObserver
 	{
 		if (bCopyModelData)
 		{
-			return (CagModelBase) new
-			CagMeasurementCollectionModel(this);
+			return new CagMeasurementCollectionModel(this);
 		}
 		else
 		{
-			return (CagModelBase) new
-			CagMeasurementCollectionModel(m_strInternalModelName, m_PortCollectionModel);
+			return new CagMeasurementCollectionModel(m_strInternalModelName, m_PortCollectionModel);
 		}
 	}
 
@@ -124,14 +122,14 @@ public class CagMeasurementCollectionModel : CagModelBase, IagObserver
 			return;
 		}
 
-		int dummyHandle = 0;
+		int numMeasurements = 0;
 		RemoveAll();
 
 		Array measurementHandleArray = null;
 		try
 		{
 			AgtMarker markerObj = CreateCOMObjects.GetMarker();
-			markerObj.ListNumMeasurements( corrGroup, ref dummyHandle, ref measurementHandleArray );
+			markerObj.ListNumMeasurements( corrGroup, ref numMeasurements, ref measurementHandleArray );
 			if (measurementHandleArray != null)
 			{
 				CagMeasurementModel measModel;
@@ -267,17 +265,17 @@ public class CagMeasurementCollectionModel : CagModelBase, IagObserver
 	/// A global update, new acquisition data or finished port changes each trigger a full reread of
 	/// the measurements; any other notification is ignored.
 	/// </summary>
-	public void UpdateMVC(object o1, object o2)
+	public void UpdateMVC(object sender, object message)
 	{
-		if (o2 is SagGlobalUpdate)
+		if (message is SagGlobalUpdate)
 		{
 			AcquireMeasurementInfo();
 		}
-		else if (o2 is SagAnalyzerNewAcqDataReady)
+		else if (message is SagAnalyzerNewAcqDataReady)
 		{
 			AcquireMeasurementInfo();
 		}
-		else if (o2 is SagPortChangesCompleted)
+		else if (message is SagPortChangesCompleted)
 		{
 			AcquireMeasurementInfo();
 		}

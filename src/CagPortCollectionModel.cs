@@ -273,7 +273,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		/// </summary>
 		public void CloseAllFilePorts()
 		{
-			AgtAnalyzerSource source = (AgtAnalyzerSource)CreateCOMObjects.GetAnalyzerSource();
+			AgtAnalyzerSource source = CreateCOMObjects.GetAnalyzerSource();
 			// Walks backwards because RemovePort takes the model out of ChildrenModels while it is
 			// being indexed.
 			for (int i=ChildrenModels.Count-1; i>=0; i--)
@@ -490,8 +490,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				if (port.IsPort == 1 && port.SourceString == portModel.SlaveFileSourceString)
 				{
 					port.SlaveFilePort = portModel;
-					int refhandle = port.SourceHandle;
-					return refhandle;
+					return port.SourceHandle;
 				}
 			}
 			return(-1);
@@ -1014,13 +1013,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		{	
 			if (NumChildrenModels > 0)
 			{
-				foreach (CagPortModel pcm in ChildrenModels)	
+				foreach (CagPortModel port in ChildrenModels)	
 				{
-					if (pcm.IsPort==0)
+					if (port.IsPort==0)
 					{	
 						return true;
 					}
-					else if (pcm.SlaveFilePort!=null)
+					else if (port.SlaveFilePort!=null)
 					{	
 						return true;
 					}
@@ -1035,16 +1034,16 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			fileToSave = Path.Combine(Path.GetDirectoryName(fileToSave), Path.GetFileNameWithoutExtension(fileToSave));
 			if (NumChildrenModels > 0)
 			{
-				foreach (CagPortModel pcm in ChildrenModels)	
+				foreach (CagPortModel port in ChildrenModels)	
 				{
 					string expFile = string.Empty;
-					if (pcm.IsPort==0)
+					if (port.IsPort==0)
 					{	
-						expFile = pcm.FileName;
+						expFile = port.FileName;
 					}
-					else if (pcm.SlaveFilePort != null)
+					else if (port.SlaveFilePort != null)
 					{	
-						expFile = pcm.SlaveFilePort.FileName;
+						expFile = port.SlaveFilePort.FileName;
 					}
 					if (expFile != string.Empty)
 					{
@@ -1121,7 +1120,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		/// <summary>
 		/// MVC update routine
 		/// </summary>
-		public void UpdateMVC(object o1, object o2)
+		public void UpdateMVC(object sender, object message)
 		{
 		}
 		/// <summary>
