@@ -101,21 +101,21 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             }
         }
 
-        private static int by_ref_sessionhandle;
+        private static int sessionHandle;
         public static int SESSIONHANDLE 
         {
             get
             {
-                return by_ref_sessionhandle;
+                return sessionHandle;
             }
             set
             {
                 // On a handle change the cached references are only dropped, not passed to
                 // Marshal.ReleaseComObject. The next Get call fetches fresh interfaces for the new
                 // session. Msgs is kept because it does not depend on the session.
-                if (by_ref_sessionhandle != value)
+                if (sessionHandle != value)
                 {
-                    by_ref_sessionhandle = value;
+                    sessionHandle = value;
                     PortSelector = null;
                     SessionManager = null;
                     HostManager = null;
