@@ -330,16 +330,16 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             // the next call tries again.
             if (SessionManager == null)
             {
-                Type sessionManager;
+                Type sessionManagerType;
                 try
                 {
                     // The third argument makes an unknown ProgID throw instead of returning null.
                     // HOST selects the machine that hosts the server.
-                    sessionManager = TypeFromProgID("Agt.AgtSessionManager", HOST);
-                    object agtSeesionManager = Activator.CreateInstance(sessionManager);
+                    sessionManagerType = TypeFromProgID("Agt.AgtSessionManager", HOST);
+                    object agtSessionManager = Activator.CreateInstance(sessionManagerType);
                     // The wrapper is typed to the ProgID's type so the cast to the interop
                     // interface succeeds for a remote object.
-                    SessionManager = (AgtSessionManager)WrapperOfType(agtSeesionManager, sessionManager);
+                    SessionManager = (AgtSessionManager)WrapperOfType(agtSessionManager, sessionManagerType);
                 }
                 catch (COMException)
                 {
@@ -362,12 +362,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             // Same lazy pattern as GetSessionManager, but only COMException is caught here.
             if (HostManager == null)
             {
-                Type hostManager;
+                Type hostManagerType;
                 try
                 {
-                    hostManager = TypeFromProgID("Agt.AgtHostManager", HOST);
-                    object agtHostManager = Activator.CreateInstance(hostManager);
-                    HostManager = (AgtHostManager)WrapperOfType(agtHostManager, hostManager);
+                    hostManagerType = TypeFromProgID("Agt.AgtHostManager", HOST);
+                    object agtHostManager = Activator.CreateInstance(hostManagerType);
+                    HostManager = (AgtHostManager)WrapperOfType(agtHostManager, hostManagerType);
                 }
                 catch (COMException )
                 {
@@ -618,9 +618,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             {
                 try
                 {
-                    Type moduleManager = TypeFromProgID("Agt.AgtModuleManager", HOST);
-                    object agtmoduleManager = Activator.CreateInstance(moduleManager);
-                    ModuleManager = (AgtModuleManager)WrapperOfType(agtmoduleManager, moduleManager);
+                    Type moduleManagerType = TypeFromProgID("Agt.AgtModuleManager", HOST);
+                    object agtModuleManager = Activator.CreateInstance(moduleManagerType);
+                    ModuleManager = (AgtModuleManager)WrapperOfType(agtModuleManager, moduleManagerType);
                 }
                 catch (COMException)
                 {
