@@ -383,13 +383,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                                 
                     // Components are computed from the magnitude and the sign is prefixed. For
                     // example, -1500 ns in format 2 gives "-0:00:00.000.001".
-                    timens = (long)Math.Abs(timens);
+                    timens = Math.Abs(timens);
                     
-                    timeus = (long)Math.Abs(timens / 1000L);
-                    timems = (long)(timeus / 1000L);
-                    tims = (long)(timems / 1000L);
-                    timem = (long)(tims / 60L);
-                    timeh = (long)(timem / 60L);
+                    timeus = Math.Abs(timens / 1000L);
+                    timems = timeus / 1000L;
+                    tims = timems / 1000L;
+                    timem = tims / 60L;
+                    timeh = timem / 60L;
                     
                     return String.Format(sign + "{0:d}:{1:d2}:{2:d2}.{3:d3}.{4:d3}.{5:d3}", 
                         timeh, (timem % 60), (tims % 60), (timems % 1000), (timeus % 1000), (timens % 1000));
@@ -400,13 +400,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                     if (timens < 0)
                         sign = "-";
                                 
-                    timens = (long)Math.Abs(timens);
+                    timens = Math.Abs(timens);
                     
-                    timeus = (long)(timens / 1000L);
-                    timems = (long)(timeus / 1000L);
-                    tims = (long)(timems / 1000L);
-                    timem = (long)(tims / 60L);
-                    timeh = (long)(timem / 60L);
+                    timeus = timens / 1000L;
+                    timems = timeus / 1000L;
+                    tims = timems / 1000L;
+                    timem = tims / 60L;
+                    timeh = timem / 60L;
                     
                     // Format 2 drops the nanoseconds, and format 3 drops the microseconds too.
                     // Each part is truncated, not rounded.
@@ -419,13 +419,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                     if (timens < 0)
                         sign = "-";
                                 
-                    timens = (long)Math.Abs(timens);
+                    timens = Math.Abs(timens);
                     
-                    timeus = (long)(timens / 1000L);
-                    timems = (long)(timeus / 1000L);
-                    tims = (long)(timems / 1000L);
-                    timem = (long)(tims / 60L);
-                    timeh = (long)(timem / 60L);
+                    timeus = timens / 1000L;
+                    timems = timeus / 1000L;
+                    tims = timems / 1000L;
+                    timem = tims / 60L;
+                    timeh = timem / 60L;
                     
                     return String.Format(sign + "{0:d}:{1:d2}:{2:d2}.{3:d3}",
                         timeh, (timem % 60), (tims % 60), (timems % 1000));
@@ -436,12 +436,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                     if (timens < 0)
                         sign = "-";
                         
-                    timens = (long)Math.Abs(timens);
+                    timens = Math.Abs(timens);
 
-                    timeus = (long)(timens / 1000L);
-                    timems = (long)(timeus / 1000L);
-                    tims = (long)(timems / 1000L);
-                    timem = (long)(tims / 60L);
+                    timeus = timens / 1000L;
+                    timems = timeus / 1000L;
+                    tims = timems / 1000L;
+                    timem = tims / 60L;
                     
                     return String.Format(sign + "{0:d2}:{1:d2}.{2:d3}.{3:d3}.{4:d3}", timem, (tims % 60),
                         (timems % 1000), (timeus % 1000), (timens % 1000));
