@@ -73,8 +73,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                         {
                             // Each matching class that is not abstract needs a public parameterless
                             // constructor. One instance is made per class.
-                            Object cls = Activator.CreateInstance(objtype);
-                            prot = (IAnalyzerProtocol)cls;
+                            prot = (IAnalyzerProtocol)Activator.CreateInstance(objtype);
                             protlist.Add(prot);
                             // The table is keyed by Name, so a later plug-in with a duplicate name
                             // replaces the earlier one here, while the list keeps both.

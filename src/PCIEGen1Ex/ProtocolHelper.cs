@@ -100,8 +100,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                             // Each one needs a public parameterless constructor for CreateInstance.
                             if (classType.IsClass && !classType.IsAbstract && classType.GetInterface("Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses.IAnalyzerProtocol") != null)
                             {
-                                Object theObj = Activator.CreateInstance(classType);
-                                prot = (IAnalyzerProtocol)theObj;
+                                prot = (IAnalyzerProtocol)Activator.CreateInstance(classType);
 
                                 arrProts.Add(prot);
 
