@@ -171,14 +171,14 @@ namespace AgtAnalyzerLib
 	{
 		public event AgtHandleEventHandler DataReady
 		{
-			add { AnalyzerStandIn.S.DataReady += value; }
-			remove { AnalyzerStandIn.S.DataReady -= value; }
+			add { AnalyzerStandIn.State.DataReady += value; }
+			remove { AnalyzerStandIn.State.DataReady -= value; }
 		}
 
 		public event AgtFileSaveEventHandler FileSaveComplete
 		{
-			add { AnalyzerStandIn.S.FileSaveComplete += value; }
-			remove { AnalyzerStandIn.S.FileSaveComplete -= value; }
+			add { AnalyzerStandIn.State.FileSaveComplete += value; }
+			remove { AnalyzerStandIn.State.FileSaveComplete -= value; }
 		}
 
 		public void GetSourceType(int sourceHandle, ref int isPort, ref string fileName, ref EAgtModuleType moduleType)
@@ -234,21 +234,21 @@ namespace AgtAnalyzerLib
 		public void CancelAnalysis(int sourceHandle)
 		{
 			AnalyzerStandIn.Source(sourceHandle);
-			AnalyzerStandIn.S.CancelledSources.Add(sourceHandle);
+			AnalyzerStandIn.State.CancelledSources.Add(sourceHandle);
 		}
 
 		public void ListOpenCaptureFiles(ref int count, ref Array handles)
 		{
-			count = AnalyzerStandIn.S.OpenFiles.Count;
-			handles = AnalyzerStandIn.ToArray(AnalyzerStandIn.S.OpenFiles);
+			count = AnalyzerStandIn.State.OpenFiles.Count;
+			handles = AnalyzerStandIn.ToArray(AnalyzerStandIn.State.OpenFiles);
 		}
 
 		public void CloseCaptureFile(int sourceHandle)
 		{
-			if (!AnalyzerStandIn.S.OpenFiles.Remove(sourceHandle))
+			if (!AnalyzerStandIn.State.OpenFiles.Remove(sourceHandle))
 				throw AnalyzerStandIn.Error("Unknown capture file handle " + sourceHandle);
-			AnalyzerStandIn.S.Sources.Remove(sourceHandle);
-			AnalyzerStandIn.S.PortGroup.Remove(sourceHandle);
+			AnalyzerStandIn.State.Sources.Remove(sourceHandle);
+			AnalyzerStandIn.State.PortGroup.Remove(sourceHandle);
 		}
 
 		public void SetActiveChannels(int numSources, ref Array sourceHandles, int numChannels, ref Array channels)
@@ -256,8 +256,8 @@ namespace AgtAnalyzerLib
 			int[] sources = AnalyzerStandIn.FromArray(numSources, sourceHandles);
 			foreach (int handle in sources)
 				AnalyzerStandIn.Source(handle);
-			AnalyzerStandIn.S.ActiveSources = sources;
-			AnalyzerStandIn.S.ActiveChannels = AnalyzerStandIn.FromArray(numChannels, channels);
+			AnalyzerStandIn.State.ActiveSources = sources;
+			AnalyzerStandIn.State.ActiveChannels = AnalyzerStandIn.FromArray(numChannels, channels);
 		}
 
 		/// <summary>
@@ -310,8 +310,8 @@ namespace AgtAnalyzerLib
 			}
 			writer.Flush();
 			set.MessageBytes = stream.ToArray();
-			AnalyzerStandIn.S.RecordSets.Add(set.Handle, set);
-			AnalyzerStandIn.S.Requests.Add(set.RequestID, set);
+			AnalyzerStandIn.State.RecordSets.Add(set.Handle, set);
+			AnalyzerStandIn.State.Requests.Add(set.RequestID, set);
 			return set.RequestID;
 		}
 	}
@@ -320,16 +320,16 @@ namespace AgtAnalyzerLib
 	{
 		public event AgtRunStateEventHandler RunStateChanged
 		{
-			add { AnalyzerStandIn.S.RunStateChanged += value; }
-			remove { AnalyzerStandIn.S.RunStateChanged -= value; }
+			add { AnalyzerStandIn.State.RunStateChanged += value; }
+			remove { AnalyzerStandIn.State.RunStateChanged -= value; }
 		}
 
-		public int GetAnalyzerGroupRunValue() { return AnalyzerStandIn.S.RunState; }
+		public int GetAnalyzerGroupRunValue() { return AnalyzerStandIn.State.RunState; }
 
 		public void ListPortGroup(ref int count, ref Array handles)
 		{
-			count = AnalyzerStandIn.S.PortGroup.Count;
-			handles = AnalyzerStandIn.ToArray(AnalyzerStandIn.S.PortGroup);
+			count = AnalyzerStandIn.State.PortGroup.Count;
+			handles = AnalyzerStandIn.ToArray(AnalyzerStandIn.State.PortGroup);
 		}
 
 		public void SetPortGroup(int count, ref Array handles)
@@ -337,22 +337,22 @@ namespace AgtAnalyzerLib
 			int[] group = AnalyzerStandIn.FromArray(count, handles);
 			foreach (int handle in group)
 				AnalyzerStandIn.Source(handle);
-			AnalyzerStandIn.S.PortGroup = new List<int>(group);
+			AnalyzerStandIn.State.PortGroup = new List<int>(group);
 		}
 
 		/// <summary>Every source belongs to the one correlation group; the stand-in keeps no clock, so clock is left as passed.</summary>
 		public void GetCorrelationGroup(int sourceHandle, ref int correlationGroup, ref int clock, ref Array sourceHandles)
 		{
 			AnalyzerStandIn.Source(sourceHandle);
-			correlationGroup = AnalyzerStandIn.S.CorrelationGroup;
-			sourceHandles = AnalyzerStandIn.ToArray(AnalyzerStandIn.S.Sources.Keys);
+			correlationGroup = AnalyzerStandIn.State.CorrelationGroup;
+			sourceHandles = AnalyzerStandIn.ToArray(AnalyzerStandIn.State.Sources.Keys);
 		}
 
 		/// <summary>The one correlation group, once the analyzer has any source.</summary>
 		public void ListNumCorrelationHandles(ref int count, ref Array correlationGroups)
 		{
-			count = AnalyzerStandIn.S.Sources.Count > 0 ? 1 : 0;
-			correlationGroups = count == 0 ? null : new int[] { AnalyzerStandIn.S.CorrelationGroup };
+			count = AnalyzerStandIn.State.Sources.Count > 0 ? 1 : 0;
+			correlationGroups = count == 0 ? null : new int[] { AnalyzerStandIn.State.CorrelationGroup };
 		}
 	}
 
@@ -394,8 +394,8 @@ namespace AgtAnalyzerLib
 	{
 		public event AgtHandleEventHandler SequenceRemoved
 		{
-			add { AnalyzerStandIn.S.SequenceRemoved += value; }
-			remove { AnalyzerStandIn.S.SequenceRemoved -= value; }
+			add { AnalyzerStandIn.State.SequenceRemoved += value; }
+			remove { AnalyzerStandIn.State.SequenceRemoved -= value; }
 		}
 
 		public int Add(string name) { return AnalyzerStandIn.AddSequence(name, ""); }
@@ -415,14 +415,14 @@ namespace AgtAnalyzerLib
 		public void WaitForRecordSets(int count, ref Array requestIDs)
 		{
 			foreach (int requestID in AnalyzerStandIn.FromArray(count, requestIDs))
-				if (!AnalyzerStandIn.S.Requests.ContainsKey(requestID))
+				if (!AnalyzerStandIn.State.Requests.ContainsKey(requestID))
 					throw AnalyzerStandIn.Error("Unknown request id " + requestID);
 		}
 
 		public void GetHandleByRequestID(int requestID, ref int recordSetHandle)
 		{
 			AgtRecordSetData set;
-			if (!AnalyzerStandIn.S.Requests.TryGetValue(requestID, out set))
+			if (!AnalyzerStandIn.State.Requests.TryGetValue(requestID, out set))
 				throw AnalyzerStandIn.Error("Unknown request id " + requestID);
 			recordSetHandle = set.Handle;
 		}
@@ -430,8 +430,8 @@ namespace AgtAnalyzerLib
 		public void Remove(int recordSetHandle)
 		{
 			AgtRecordSetData set = AgtRecordSetClass.Set(recordSetHandle);
-			AnalyzerStandIn.S.RecordSets.Remove(set.Handle);
-			AnalyzerStandIn.S.Requests.Remove(set.RequestID);
+			AnalyzerStandIn.State.RecordSets.Remove(set.Handle);
+			AnalyzerStandIn.State.Requests.Remove(set.RequestID);
 		}
 	}
 
@@ -440,7 +440,7 @@ namespace AgtAnalyzerLib
 		internal static AgtRecordSetData Set(int recordSetHandle)
 		{
 			AgtRecordSetData set;
-			if (!AnalyzerStandIn.S.RecordSets.TryGetValue(recordSetHandle, out set))
+			if (!AnalyzerStandIn.State.RecordSets.TryGetValue(recordSetHandle, out set))
 				throw AnalyzerStandIn.Error("Unknown record set handle " + recordSetHandle);
 			return set;
 		}
@@ -477,12 +477,12 @@ namespace AgtAnalyzerLib
 			return AnalyzerStandIn.NewMarker(type, subType, name).Handle;
 		}
 
-		public void DeleteMarker(int correlationGroup, int markerHandle) { AnalyzerStandIn.S.Markers.Remove(M(correlationGroup, markerHandle)); }
+		public void DeleteMarker(int correlationGroup, int markerHandle) { AnalyzerStandIn.State.Markers.Remove(M(correlationGroup, markerHandle)); }
 
 		public void ListNumMarkers(int correlationGroup, out int count, out Array markerHandles)
 		{
 			AnalyzerStandIn.CheckGroup(correlationGroup);
-			List<int> handles = AnalyzerStandIn.S.Markers.ConvertAll(m => m.Handle);
+			List<int> handles = AnalyzerStandIn.State.Markers.ConvertAll(m => m.Handle);
 			count = handles.Count;
 			markerHandles = AnalyzerStandIn.ToArray(handles);
 		}
@@ -567,13 +567,13 @@ namespace AgtAnalyzerLib
 		public int GetStackingOrder(int correlationGroup, int markerHandle)
 		{
 			AgtMarkerData marker = M(correlationGroup, markerHandle);
-			return AnalyzerStandIn.S.Markers.FindAll(m => m.Stacking < marker.Stacking).Count;
+			return AnalyzerStandIn.State.Markers.FindAll(m => m.Stacking < marker.Stacking).Count;
 		}
 
 		public void RaiseToTopOfStackingOrder(int correlationGroup, int markerHandle)
 		{
 			AgtMarkerData marker = M(correlationGroup, markerHandle);
-			foreach (AgtMarkerData m in AnalyzerStandIn.S.Markers)
+			foreach (AgtMarkerData m in AnalyzerStandIn.State.Markers)
 				if (m != marker)
 					marker.Stacking = Math.Max(marker.Stacking, m.Stacking + 1);
 		}
@@ -581,7 +581,7 @@ namespace AgtAnalyzerLib
 		public void LowerToBottomOfStackingOrder(int correlationGroup, int markerHandle)
 		{
 			AgtMarkerData marker = M(correlationGroup, markerHandle);
-			foreach (AgtMarkerData m in AnalyzerStandIn.S.Markers)
+			foreach (AgtMarkerData m in AnalyzerStandIn.State.Markers)
 				if (m != marker)
 					marker.Stacking = Math.Min(marker.Stacking, m.Stacking - 1);
 		}
@@ -589,7 +589,7 @@ namespace AgtAnalyzerLib
 		private static int[] Measurement(int correlationGroup, int measurementHandle)
 		{
 			AnalyzerStandIn.CheckGroup(correlationGroup);
-			int[] measurement = AnalyzerStandIn.S.Measurements.Find(m => m[0] == measurementHandle);
+			int[] measurement = AnalyzerStandIn.State.Measurements.Find(m => m[0] == measurementHandle);
 			if (measurement == null)
 				throw AnalyzerStandIn.Error("Unknown measurement handle " + measurementHandle);
 			return measurement;
@@ -600,19 +600,19 @@ namespace AgtAnalyzerLib
 			M(correlationGroup, fromMarkerHandle);
 			M(correlationGroup, toMarkerHandle);
 			int handle = AnalyzerStandIn.NewHandle();
-			AnalyzerStandIn.S.Measurements.Add(new int[] { handle, fromMarkerHandle, toMarkerHandle });
+			AnalyzerStandIn.State.Measurements.Add(new int[] { handle, fromMarkerHandle, toMarkerHandle });
 			return handle;
 		}
 
 		/// <summary>Deleting a marker leaves its measurements; the callers find and delete those.</summary>
-		public void DeleteMeasurement(int correlationGroup, int measurementHandle) { AnalyzerStandIn.S.Measurements.Remove(Measurement(correlationGroup, measurementHandle)); }
+		public void DeleteMeasurement(int correlationGroup, int measurementHandle) { AnalyzerStandIn.State.Measurements.Remove(Measurement(correlationGroup, measurementHandle)); }
 
 		/// <summary>Moves the first measurement in the list next to the second: after it when moveAfter is not 0, else before it.</summary>
 		public void MoveMeasurement(int correlationGroup, int fromMeasurementHandle, int toMeasurementHandle, int moveAfter)
 		{
 			int[] from = Measurement(correlationGroup, fromMeasurementHandle);
 			int[] to = Measurement(correlationGroup, toMeasurementHandle);
-			List<int[]> list = AnalyzerStandIn.S.Measurements;
+			List<int[]> list = AnalyzerStandIn.State.Measurements;
 			list.Remove(from);
 			list.Insert(list.IndexOf(to) + (moveAfter != 0 ? 1 : 0), from);
 		}
@@ -620,7 +620,7 @@ namespace AgtAnalyzerLib
 		public void ListNumMeasurements(int correlationGroup, ref int count, ref Array measurementHandles)
 		{
 			AnalyzerStandIn.CheckGroup(correlationGroup);
-			List<int> handles = AnalyzerStandIn.S.Measurements.ConvertAll(m => m[0]);
+			List<int> handles = AnalyzerStandIn.State.Measurements.ConvertAll(m => m[0]);
 			count = handles.Count;
 			measurementHandles = AnalyzerStandIn.ToArray(handles);
 		}
@@ -636,8 +636,8 @@ namespace AgtAnalyzerLib
 		public string GetDeltaTimeText(int correlationGroup, int measurementHandle)
 		{
 			int[] measurement = Measurement(correlationGroup, measurementHandle);
-			AgtMarkerData from = AnalyzerStandIn.S.Markers.Find(m => m.Handle == measurement[1]);
-			AgtMarkerData to = AnalyzerStandIn.S.Markers.Find(m => m.Handle == measurement[2]);
+			AgtMarkerData from = AnalyzerStandIn.State.Markers.Find(m => m.Handle == measurement[1]);
+			AgtMarkerData to = AnalyzerStandIn.State.Markers.Find(m => m.Handle == measurement[2]);
 			if (from == null || to == null)
 				return "";
 			double value = to.Time - from.Time;

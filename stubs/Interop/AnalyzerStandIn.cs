@@ -92,21 +92,21 @@ namespace AgtAnalyzerLib
 	{
 		internal const int E_INVALIDARG = unchecked((int)0x80070057);
 		private static int s_LastHandle;
-		internal static AgtState S = new AgtState();
+		internal static AgtState State = new AgtState();
 
 		internal static int NewHandle() { return ++s_LastHandle; }
 
 		internal static COMException Error(string text)
 		{
-			S.LastErrorCode = E_INVALIDARG;
-			S.LastErrorText = text;
+			State.LastErrorCode = E_INVALIDARG;
+			State.LastErrorText = text;
 			return new COMException(text, E_INVALIDARG);
 		}
 
 		internal static AgtSource Source(int handle)
 		{
 			AgtSource source;
-			if (!S.Sources.TryGetValue(handle, out source))
+			if (!State.Sources.TryGetValue(handle, out source))
 				throw Error("Unknown source handle " + handle);
 			return source;
 		}
@@ -114,7 +114,7 @@ namespace AgtAnalyzerLib
 		internal static AgtSessionData Session(int handle)
 		{
 			AgtSessionData session;
-			if (!S.Sessions.TryGetValue(handle, out session))
+			if (!State.Sessions.TryGetValue(handle, out session))
 				throw Error("Unknown session handle " + handle);
 			return session;
 		}
@@ -122,7 +122,7 @@ namespace AgtAnalyzerLib
 		internal static string[] Sequence(int handle)
 		{
 			string[] sequence;
-			if (!S.Sequences.TryGetValue(handle, out sequence))
+			if (!State.Sequences.TryGetValue(handle, out sequence))
 				throw Error("Unknown sequence handle " + handle);
 			return sequence;
 		}
@@ -130,7 +130,7 @@ namespace AgtAnalyzerLib
 		internal static AgtMarkerData Marker(int correlationGroup, int handle)
 		{
 			CheckGroup(correlationGroup);
-			AgtMarkerData marker = S.Markers.Find(m => m.Handle == handle);
+			AgtMarkerData marker = State.Markers.Find(m => m.Handle == handle);
 			if (marker == null)
 				throw Error("Unknown marker handle " + handle);
 			return marker;
@@ -138,7 +138,7 @@ namespace AgtAnalyzerLib
 
 		internal static void CheckGroup(int correlationGroup)
 		{
-			if (correlationGroup != S.CorrelationGroup)
+			if (correlationGroup != State.CorrelationGroup)
 				throw Error("Unknown correlation group " + correlationGroup);
 		}
 
@@ -162,13 +162,13 @@ namespace AgtAnalyzerLib
 
 		#region setup calls
 		/// <summary>Forgets everything (sessions, sources, markers, sequences, record sets, handlers). Handles keep counting.</summary>
-		public static void Reset() { S = new AgtState(); }
+		public static void Reset() { State = new AgtState(); }
 
 		public static int AddSession()
 		{
 			AgtSessionData session = new AgtSessionData();
 			session.Handle = NewHandle();
-			S.Sessions.Add(session.Handle, session);
+			State.Sessions.Add(session.Handle, session);
 			return session.Handle;
 		}
 
@@ -188,14 +188,14 @@ namespace AgtAnalyzerLib
 		{
 			Source(port);
 			Session(session).Ports.Remove(port);
-			S.PortGroup.Remove(port);
+			State.PortGroup.Remove(port);
 		}
 
 		/// <summary>Opens a capture file as a source; a slave file's name ends "_MMM_P".</summary>
 		public static int OpenCaptureFile(string fileName, EAgtModuleType moduleType, params string[] channelNames)
 		{
 			AgtSource source = NewSource(0, fileName, moduleType, channelNames);
-			S.OpenFiles.Add(source.Handle);
+			State.OpenFiles.Add(source.Handle);
 			return source.Handle;
 		}
 
@@ -208,7 +208,7 @@ namespace AgtAnalyzerLib
 			source.ModuleType = moduleType;
 			for (int i = 0; channelNames != null && i < channelNames.Length; i++)
 				source.ChannelNames[i] = channelNames[i];
-			S.Sources.Add(source.Handle, source);
+			State.Sources.Add(source.Handle, source);
 			return source;
 		}
 
@@ -244,7 +244,7 @@ namespace AgtAnalyzerLib
 		public static int AddSequence(string name, string text)
 		{
 			int handle = NewHandle();
-			S.Sequences.Add(handle, new string[] { name, text });
+			State.Sequences.Add(handle, new string[] { name, text });
 			return handle;
 		}
 
@@ -252,9 +252,9 @@ namespace AgtAnalyzerLib
 		public static void RemoveSequence(int sequence)
 		{
 			Sequence(sequence);
-			S.Sequences.Remove(sequence);
-			if (S.SequenceRemoved != null)
-				S.SequenceRemoved(sequence);
+			State.Sequences.Remove(sequence);
+			if (State.SequenceRemoved != null)
+				State.SequenceRemoved(sequence);
 		}
 
 		/// <summary>Puts a new filter on the source and returns its handle (GetFilter answers it until ClearFilter).</summary>
@@ -282,18 +282,18 @@ namespace AgtAnalyzerLib
 			marker.Type = type;
 			marker.SubType = subType;
 			marker.Name = name;
-			foreach (AgtMarkerData m in S.Markers)
+			foreach (AgtMarkerData m in State.Markers)
 				marker.Stacking = Math.Max(marker.Stacking, m.Stacking + 1);
-			S.Markers.Add(marker);
+			State.Markers.Add(marker);
 			return marker;
 		}
 
 		/// <summary>Sets the analyzer group run value and raises IAgtAnalyzerControl2's RunStateChanged.</summary>
 		public static void SetRunState(int runState)
 		{
-			S.RunState = runState;
-			if (S.RunStateChanged != null)
-				S.RunStateChanged(runState);
+			State.RunState = runState;
+			if (State.RunStateChanged != null)
+				State.RunStateChanged(runState);
 		}
 
 		/// <summary>Another client stores the session's application parameters: AgtTestSession raises ApplicationParametersChanged.</summary>
@@ -308,49 +308,49 @@ namespace AgtAnalyzerLib
 		/// <summary>Stores the multiframe flag mapping and raises AgtSptCommon's MultiframeFlagMappingChanged.</summary>
 		public static void SetMultiframeFlagMapping(EAgtMultiframeFlag[] flagMapping)
 		{
-			S.MultiframeFlagMapping = flagMapping;
-			if (S.MultiframeFlagMappingChanged != null)
-				S.MultiframeFlagMappingChanged(flagMapping);
+			State.MultiframeFlagMapping = flagMapping;
+			if (State.MultiframeFlagMappingChanged != null)
+				State.MultiframeFlagMappingChanged(flagMapping);
 		}
 
 		/// <summary>AgtPortSelector raises PortAdded for the port.</summary>
 		public static void RaisePortAdded(int port)
 		{
 			Source(port);
-			if (S.PortAdded != null)
-				S.PortAdded(port);
+			if (State.PortAdded != null)
+				State.PortAdded(port);
 		}
 
 		/// <summary>AgtPortSelector raises PortRemoved for the port (known or not).</summary>
 		public static void RaisePortRemoved(int port)
 		{
-			if (S.PortRemoved != null)
-				S.PortRemoved(port);
+			if (State.PortRemoved != null)
+				State.PortRemoved(port);
 		}
 
 		/// <summary>AgtAnalyzerSource raises DataReady: the source's acquired data can be read.</summary>
 		public static void RaiseDataReady(int source)
 		{
 			Source(source);
-			if (S.DataReady != null)
-				S.DataReady(source);
+			if (State.DataReady != null)
+				State.DataReady(source);
 		}
 
 		/// <summary>AgtAnalyzerSource raises FileSaveComplete.</summary>
 		public static void RaiseFileSaveComplete(string filePath, EAgtAnalyzerSaveCode status)
 		{
-			if (S.FileSaveComplete != null)
-				S.FileSaveComplete(filePath, status);
+			if (State.FileSaveComplete != null)
+				State.FileSaveComplete(filePath, status);
 		}
 
 		/// <summary>The text AgtMsgs.GetMessageText answers for an error code.</summary>
-		public static void SetMessageText(int errorCode, string text) { S.MessageTexts[errorCode] = text; }
+		public static void SetMessageText(int errorCode, string text) { State.MessageTexts[errorCode] = text; }
 
-		public static int CorrelationGroup { get { return S.CorrelationGroup; } }
-		public static int RunState { get { return S.RunState; } }
-		public static int[] ActiveSources { get { return (int[])S.ActiveSources.Clone(); } }
-		public static int[] ActiveChannels { get { return (int[])S.ActiveChannels.Clone(); } }
-		public static int[] CancelledSources { get { return S.CancelledSources.ToArray(); } }
+		public static int CorrelationGroup { get { return State.CorrelationGroup; } }
+		public static int RunState { get { return State.RunState; } }
+		public static int[] ActiveSources { get { return (int[])State.ActiveSources.Clone(); } }
+		public static int[] ActiveChannels { get { return (int[])State.ActiveChannels.Clone(); } }
+		public static int[] CancelledSources { get { return State.CancelledSources.ToArray(); } }
 		#endregion
 	}
 }

@@ -32,7 +32,7 @@ namespace AGTRESOURCEMANAGERLib
 		public void CloseSession(int sessionHandle)
 		{
 			AnalyzerStandIn.Session(sessionHandle);
-			AnalyzerStandIn.S.Sessions.Remove(sessionHandle);
+			AnalyzerStandIn.State.Sessions.Remove(sessionHandle);
 		}
 
 		public void ListSessionPorts(int sessionHandle, ref int count, ref Array portHandles)
@@ -110,7 +110,7 @@ namespace AgtSession
 		}
 
 		/// <summary>The text of the last error the analyzer raised, when it had this code; else empty.</summary>
-		public string GetLastErrorMessage(int errorCode) { return errorCode == AnalyzerStandIn.S.LastErrorCode ? AnalyzerStandIn.S.LastErrorText : ""; }
+		public string GetLastErrorMessage(int errorCode) { return errorCode == AnalyzerStandIn.State.LastErrorCode ? AnalyzerStandIn.State.LastErrorText : ""; }
 
 		public string GetApplicationParameters() { return AnalyzerStandIn.Session(m_Handle).ApplicationParameters; }
 
@@ -128,14 +128,14 @@ namespace AgtSession
 	{
 		public event AgtHandleEventHandler PortAdded
 		{
-			add { AnalyzerStandIn.S.PortAdded += value; }
-			remove { AnalyzerStandIn.S.PortAdded -= value; }
+			add { AnalyzerStandIn.State.PortAdded += value; }
+			remove { AnalyzerStandIn.State.PortAdded -= value; }
 		}
 
 		public event AgtHandleEventHandler PortRemoved
 		{
-			add { AnalyzerStandIn.S.PortRemoved += value; }
-			remove { AnalyzerStandIn.S.PortRemoved -= value; }
+			add { AnalyzerStandIn.State.PortRemoved += value; }
+			remove { AnalyzerStandIn.State.PortRemoved -= value; }
 		}
 
 		/// <summary>Hardware ports only; a capture file throws.</summary>
@@ -163,7 +163,7 @@ namespace AGTMSGSLib
 		public string GetMessageText(int errorCode)
 		{
 			string text;
-			return AnalyzerStandIn.S.MessageTexts.TryGetValue(errorCode, out text) ? text : "";
+			return AnalyzerStandIn.State.MessageTexts.TryGetValue(errorCode, out text) ? text : "";
 		}
 	}
 }
@@ -180,8 +180,8 @@ namespace AgtSptControl
 	{
 		public event AgtMultiframeFlagEventHandler MultiframeFlagMappingChanged
 		{
-			add { AnalyzerStandIn.S.MultiframeFlagMappingChanged += value; }
-			remove { AnalyzerStandIn.S.MultiframeFlagMappingChanged -= value; }
+			add { AnalyzerStandIn.State.MultiframeFlagMappingChanged += value; }
+			remove { AnalyzerStandIn.State.MultiframeFlagMappingChanged -= value; }
 		}
 
 		/// <summary>No software package is licensed here: always 0 (refused).</summary>
