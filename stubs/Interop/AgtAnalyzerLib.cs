@@ -469,7 +469,7 @@ namespace AgtAnalyzerLib
 
 	public class AgtMarkerClass : AgtMarker
 	{
-		private static AgtMarkerData M(int correlationGroup, int markerHandle) { return AnalyzerStandIn.Marker(correlationGroup, markerHandle); }
+		private static AgtMarkerData Marker(int correlationGroup, int markerHandle) { return AnalyzerStandIn.Marker(correlationGroup, markerHandle); }
 
 		public int AddMarker(int correlationGroup, EagType type, EagSubType subType, string name)
 		{
@@ -477,7 +477,7 @@ namespace AgtAnalyzerLib
 			return AnalyzerStandIn.NewMarker(type, subType, name).Handle;
 		}
 
-		public void DeleteMarker(int correlationGroup, int markerHandle) { AnalyzerStandIn.State.Markers.Remove(M(correlationGroup, markerHandle)); }
+		public void DeleteMarker(int correlationGroup, int markerHandle) { AnalyzerStandIn.State.Markers.Remove(Marker(correlationGroup, markerHandle)); }
 
 		public void ListNumMarkers(int correlationGroup, out int count, out Array markerHandles)
 		{
@@ -489,32 +489,32 @@ namespace AgtAnalyzerLib
 
 		public void MarkerCapabilitySet(int correlationGroup, int markerHandle, EAgtMarkerCapability capability, int value)
 		{
-			AgtMarkerData marker = M(correlationGroup, markerHandle);
+			AgtMarkerData marker = Marker(correlationGroup, markerHandle);
 			marker.Capabilities = value != 0 ? marker.Capabilities | capability : marker.Capabilities & ~capability;
 		}
 
 		public int MarkerCapabilityGet(int correlationGroup, int markerHandle, EAgtMarkerCapability capability)
 		{
-			return (capability != 0 && (M(correlationGroup, markerHandle).Capabilities & capability) == capability) ? 1 : 0;
+			return (capability != 0 && (Marker(correlationGroup, markerHandle).Capabilities & capability) == capability) ? 1 : 0;
 		}
 
-		public EagSubType MarkerSubTypeGet(int correlationGroup, int markerHandle) { return M(correlationGroup, markerHandle).SubType; }
+		public EagSubType MarkerSubTypeGet(int correlationGroup, int markerHandle) { return Marker(correlationGroup, markerHandle).SubType; }
 
-		public int GetMarkerSourceHandle(int correlationGroup, int markerHandle) { return M(correlationGroup, markerHandle).SourceHandle; }
+		public int GetMarkerSourceHandle(int correlationGroup, int markerHandle) { return Marker(correlationGroup, markerHandle).SourceHandle; }
 
-		public void SetMarkerTimePos64(int correlationGroup, int markerHandle, long time) { M(correlationGroup, markerHandle).Time = time; }
+		public void SetMarkerTimePos64(int correlationGroup, int markerHandle, long time) { Marker(correlationGroup, markerHandle).Time = time; }
 
-		public long GetMarkerTimePos64(int correlationGroup, int markerHandle) { return M(correlationGroup, markerHandle).Time; }
+		public long GetMarkerTimePos64(int correlationGroup, int markerHandle) { return Marker(correlationGroup, markerHandle).Time; }
 
 		public void SetMarkerTimePos64Ex(int correlationGroup, int markerHandle, string source, int channel, int record, int nestingLevel, long time)
 		{
 			SetMarkerDetails(correlationGroup, markerHandle, source, channel, record, nestingLevel);
-			M(correlationGroup, markerHandle).Time = time;
+			Marker(correlationGroup, markerHandle).Time = time;
 		}
 
 		public void SetMarkerDetails(int correlationGroup, int markerHandle, string source, int channel, int record, int nestingLevel)
 		{
-			AgtMarkerData marker = M(correlationGroup, markerHandle);
+			AgtMarkerData marker = Marker(correlationGroup, markerHandle);
 			marker.DetailsSource = source ?? "";
 			marker.Channel = channel;
 			marker.Record = record;
@@ -523,7 +523,7 @@ namespace AgtAnalyzerLib
 
 		public void GetMarkerDetails(int correlationGroup, int markerHandle, ref string source, ref int channel, ref int record, ref int nestingLevel)
 		{
-			AgtMarkerData marker = M(correlationGroup, markerHandle);
+			AgtMarkerData marker = Marker(correlationGroup, markerHandle);
 			source = marker.DetailsSource;
 			channel = marker.Channel;
 			record = marker.Record;
@@ -532,7 +532,7 @@ namespace AgtAnalyzerLib
 
 		public void SetMarkerColor(int correlationGroup, int markerHandle, EAgtMarkerColorPlacement placement, int r, int g, int b)
 		{
-			AgtMarkerData marker = M(correlationGroup, markerHandle);
+			AgtMarkerData marker = Marker(correlationGroup, markerHandle);
 			int[] color = placement == EAgtMarkerColorPlacement.eagText ? marker.Text : marker.Background;
 			color[0] = r;
 			color[1] = g;
@@ -541,7 +541,7 @@ namespace AgtAnalyzerLib
 
 		public void GetMarkerColor(int correlationGroup, int markerHandle, EAgtMarkerColorPlacement placement, ref int r, ref int g, ref int b)
 		{
-			AgtMarkerData marker = M(correlationGroup, markerHandle);
+			AgtMarkerData marker = Marker(correlationGroup, markerHandle);
 			int[] color = placement == EAgtMarkerColorPlacement.eagText ? marker.Text : marker.Background;
 			r = color[0];
 			g = color[1];
@@ -550,7 +550,7 @@ namespace AgtAnalyzerLib
 
 		public void MarkerPropSetString(int correlationGroup, int markerHandle, EAgtMarkerPropString property, string value)
 		{
-			AgtMarkerData marker = M(correlationGroup, markerHandle);
+			AgtMarkerData marker = Marker(correlationGroup, markerHandle);
 			if (property == EAgtMarkerPropString.eagName)
 				marker.Name = value;
 			else
@@ -559,20 +559,20 @@ namespace AgtAnalyzerLib
 
 		public string MarkerPropGetString(int correlationGroup, int markerHandle, EAgtMarkerPropString property)
 		{
-			AgtMarkerData marker = M(correlationGroup, markerHandle);
+			AgtMarkerData marker = Marker(correlationGroup, markerHandle);
 			return property == EAgtMarkerPropString.eagName ? marker.Name : marker.Comment;
 		}
 
 		/// <summary>Rank from the bottom (0) to the top (count - 1).</summary>
 		public int GetStackingOrder(int correlationGroup, int markerHandle)
 		{
-			AgtMarkerData marker = M(correlationGroup, markerHandle);
+			AgtMarkerData marker = Marker(correlationGroup, markerHandle);
 			return AnalyzerStandIn.State.Markers.FindAll(m => m.Stacking < marker.Stacking).Count;
 		}
 
 		public void RaiseToTopOfStackingOrder(int correlationGroup, int markerHandle)
 		{
-			AgtMarkerData marker = M(correlationGroup, markerHandle);
+			AgtMarkerData marker = Marker(correlationGroup, markerHandle);
 			foreach (AgtMarkerData m in AnalyzerStandIn.State.Markers)
 				if (m != marker)
 					marker.Stacking = Math.Max(marker.Stacking, m.Stacking + 1);
@@ -580,7 +580,7 @@ namespace AgtAnalyzerLib
 
 		public void LowerToBottomOfStackingOrder(int correlationGroup, int markerHandle)
 		{
-			AgtMarkerData marker = M(correlationGroup, markerHandle);
+			AgtMarkerData marker = Marker(correlationGroup, markerHandle);
 			foreach (AgtMarkerData m in AnalyzerStandIn.State.Markers)
 				if (m != marker)
 					marker.Stacking = Math.Min(marker.Stacking, m.Stacking - 1);
@@ -597,8 +597,8 @@ namespace AgtAnalyzerLib
 
 		public int AddMeasurement(int correlationGroup, int fromMarkerHandle, int toMarkerHandle)
 		{
-			M(correlationGroup, fromMarkerHandle);
-			M(correlationGroup, toMarkerHandle);
+			Marker(correlationGroup, fromMarkerHandle);
+			Marker(correlationGroup, toMarkerHandle);
 			int handle = AnalyzerStandIn.NewHandle();
 			AnalyzerStandIn.State.Measurements.Add(new int[] { handle, fromMarkerHandle, toMarkerHandle });
 			return handle;
