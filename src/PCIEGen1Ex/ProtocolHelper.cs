@@ -270,15 +270,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                             // shows 0. A failed timestamp read also yields 0.
                             if (index > 0)
                             {
-                                DecodedPacket dph = packetCache[index-1].DecodedPacket;
-                                prevTime = dph.Timestamp;
+                                prevTime = packetCache[index-1].DecodedPacket.Timestamp;
                             }
                         }
                         catch (Exception) { };
                         
-                        long ts = curTime - prevTime;
-                        
-                        retval = FormatTimestamp(ts, timeFormat);
+                        retval = FormatTimestamp(curTime - prevTime, timeFormat);
                         break;
                         
                     case ("Timestamp"):
