@@ -365,13 +365,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
             
             switch (timeFormat)
             {
-                case 0:
+                case (int)eTimeFormatModes.ns:
                 default:
                     // Raw nanoseconds are grouped by the current culture, so 1234567 becomes
                     // "1,234,567" with en-US settings.
                     return String.Format("{0:n0}", timens);
                 
-                case 1:
+                case (int)eTimeFormatModes.h_m_s_ms_us_ns:
                     sign = "";
                     
                     if (timens < 0)
@@ -390,7 +390,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                     return String.Format(sign + "{0:d}:{1:d2}:{2:d2}.{3:d3}.{4:d3}.{5:d3}", 
                         timeh, (timem % 60), (tims % 60), (timems % 1000), (timeus % 1000), (timens % 1000));
                                     
-                case 2:
+                case (int)eTimeFormatModes.h_m_s_ms_us:
                     sign = "";
                     
                     if (timens < 0)
@@ -409,7 +409,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                     return String.Format(sign + "{0:d}:{1:d2}:{2:d2}.{3:d3}.{4:d3}",
                          timeh, (timem % 60), (tims % 60), (timems % 1000), (timeus % 1000));
                     
-                case 3:
+                case (int)eTimeFormatModes.h_m_s_ms:
                     sign = "";
                     
                     if (timens < 0)
@@ -426,7 +426,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                     return String.Format(sign + "{0:d}:{1:d2}:{2:d2}.{3:d3}",
                         timeh, (timem % 60), (tims % 60), (timems % 1000));
                     
-                case 4:
+                case (int)eTimeFormatModes.m_s_ms_us_ns:
                     sign = "";
                     
                     if (timens < 0)
