@@ -100,8 +100,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                             // Each one needs a public parameterless constructor for CreateInstance.
                             if (classType.IsClass && !classType.IsAbstract && classType.GetInterface("Agilent.BRARENIA.SPT.SerialProtocolSuite.ProtocolClasses.IAnalyzerProtocol") != null)
                             {
-                                Object theObj = Activator.CreateInstance(classType);
-                                prot = (IAnalyzerProtocol)theObj;
+                                prot = (IAnalyzerProtocol)Activator.CreateInstance(classType);
 
                                 arrProts.Add(prot);
 
@@ -271,15 +270,12 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                             // shows 0. A failed timestamp read also yields 0.
                             if (index > 0)
                             {
-                                DecodedPacket dph = packetCache[index-1].DecodedPacket;
-                                prevTime = dph.Timestamp;
+                                prevTime = packetCache[index-1].DecodedPacket.Timestamp;
                             }
                         }
                         catch (Exception) { };
                         
-                        long ts = curTime - prevTime;
-                        
-                        retval = FormatTimestamp(ts, timeFormat);
+                        retval = FormatTimestamp(curTime - prevTime, timeFormat);
                         break;
                         
                     case ("Timestamp"):
@@ -369,13 +365,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
             
             switch (timeFormat)
             {
-                case 0:
+                case (int)eTimeFormatModes.ns:
                 default:
                     // Raw nanoseconds are grouped by the current culture, so 1234567 becomes
                     // "1,234,567" with en-US settings.
                     return String.Format("{0:n0}", timens);
                 
-                case 1:
+                case (int)eTimeFormatModes.h_m_s_ms_us_ns:
                     sign = "";
                     
                     if (timens < 0)
@@ -383,65 +379,65 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication.PCIEGen1Ex
                                 
                     // Components are computed from the magnitude and the sign is prefixed. For
                     // example, -1500 ns in format 2 gives "-0:00:00.000.001".
-                    timens = (long)Math.Abs(timens);
+                    timens = Math.Abs(timens);
                     
-                    timeus = (long)Math.Abs(timens / 1000L);
-                    timems = (long)(timeus / 1000L);
-                    tims = (long)(timems / 1000L);
-                    timem = (long)(tims / 60L);
-                    timeh = (long)(timem / 60L);
+                    timeus = Math.Abs(timens / 1000L);
+                    timems = timeus / 1000L;
+                    tims = timems / 1000L;
+                    timem = tims / 60L;
+                    timeh = timem / 60L;
                     
                     return String.Format(sign + "{0:d}:{1:d2}:{2:d2}.{3:d3}.{4:d3}.{5:d3}", 
                         timeh, (timem % 60), (tims % 60), (timems % 1000), (timeus % 1000), (timens % 1000));
                                     
-                case 2:
+                case (int)eTimeFormatModes.h_m_s_ms_us:
                     sign = "";
                     
                     if (timens < 0)
                         sign = "-";
                                 
-                    timens = (long)Math.Abs(timens);
+                    timens = Math.Abs(timens);
                     
-                    timeus = (long)(timens / 1000L);
-                    timems = (long)(timeus / 1000L);
-                    tims = (long)(timems / 1000L);
-                    timem = (long)(tims / 60L);
-                    timeh = (long)(timem / 60L);
+                    timeus = timens / 1000L;
+                    timems = timeus / 1000L;
+                    tims = timems / 1000L;
+                    timem = tims / 60L;
+                    timeh = timem / 60L;
                     
                     // Format 2 drops the nanoseconds, and format 3 drops the microseconds too.
                     // Each part is truncated, not rounded.
                     return String.Format(sign + "{0:d}:{1:d2}:{2:d2}.{3:d3}.{4:d3}",
                          timeh, (timem % 60), (tims % 60), (timems % 1000), (timeus % 1000));
                     
-                case 3:
+                case (int)eTimeFormatModes.h_m_s_ms:
                     sign = "";
                     
                     if (timens < 0)
                         sign = "-";
                                 
-                    timens = (long)Math.Abs(timens);
+                    timens = Math.Abs(timens);
                     
-                    timeus = (long)(timens / 1000L);
-                    timems = (long)(timeus / 1000L);
-                    tims = (long)(timems / 1000L);
-                    timem = (long)(tims / 60L);
-                    timeh = (long)(timem / 60L);
+                    timeus = timens / 1000L;
+                    timems = timeus / 1000L;
+                    tims = timems / 1000L;
+                    timem = tims / 60L;
+                    timeh = timem / 60L;
                     
                     return String.Format(sign + "{0:d}:{1:d2}:{2:d2}.{3:d3}",
                         timeh, (timem % 60), (tims % 60), (timems % 1000));
                     
-                case 4:
+                case (int)eTimeFormatModes.m_s_ms_us_ns:
                     sign = "";
                     
                     if (timens < 0)
                         sign = "-";
                         
-                    timens = (long)Math.Abs(timens);
+                    timens = Math.Abs(timens);
 
-                    timeus = (long)(timens / 1000L);
-                    timems = (long)(timeus / 1000L);
-                    tims = (long)(timems / 1000L);
-                    timem = (long)(tims / 60L);
+                    timeus = timens / 1000L;
+                    timems = timeus / 1000L;
+                    tims = timems / 1000L;
+                    timem = tims / 60L;
                     
                     return String.Format(sign + "{0:d2}:{1:d2}.{2:d3}.{3:d3}.{4:d3}", timem, (tims % 60),
                         (timems % 1000), (timeus % 1000), (timens % 1000));
