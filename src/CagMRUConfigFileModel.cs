@@ -31,7 +31,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             // Only the path part, split[0], is compared, so any save mode, or none at all, still
             // matches.
             string[] split = Regex.Split(combinedString, ",");
-            int countDown = 0;
+            int index = 0;
 
             foreach (string mru in m_MruList)
             {
@@ -41,10 +41,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                     // Returning right after RemoveAt is what keeps this legal, since changing the
                     // list and then stepping the foreach would throw; it also means only the first
                     // entry with a matching path goes.
-                    m_MruList.RemoveAt(countDown);
+                    m_MruList.RemoveAt(index);
                     return;
                 }
-                countDown++;
+                index++;
             }
 
         }
