@@ -41,11 +41,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			{
 				// With no node given, the settings fall back to the PacketColorCollectionModel
 				// element of the stored application parameters, if it exists.
-				XmlNode nudeNode = GetLegacyNode();
+				XmlNode legacyNode = GetLegacyNode();
 
-				if (nudeNode != null)
+				if (legacyNode != null)
 				{
-					Initialize(nudeNode, ProtocolName_p);
+					Initialize(legacyNode, ProtocolName_p);
 				}
 			}
 		}
