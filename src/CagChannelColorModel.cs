@@ -209,10 +209,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 		/// </summary>
 		public void ReadFromXML(XmlNode node_p, CagPortRemappingCollectionModel prcm) {
 			try {
-				XmlNode savedSystemOfInterest = node_p.SelectSingleNode("ChannelColorSaveString");
-				if((savedSystemOfInterest != null) && (savedSystemOfInterest.InnerText != null)) {
+				XmlNode saveStringNode = node_p.SelectSingleNode("ChannelColorSaveString");
+				if((saveStringNode != null) && (saveStringNode.InnerText != null)) {
 					Hashtable prevCCMap = new Hashtable();
-					string[] loadedColorStrings = Regex.Split(savedSystemOfInterest.InnerText, ",");
+					string[] loadedColorStrings = Regex.Split(saveStringNode.InnerText, ",");
 					prevCCMap.Clear();
 					if(loadedColorStrings.Length > 1) {
 						for(int i = 0; i < loadedColorStrings.Length; i+=2) {
