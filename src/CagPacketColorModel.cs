@@ -331,11 +331,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 tStreamReader = new StreamReader(tFileStreamIn);
             }
 
-            XmlDocument m_doc = new XmlDocument();
-            m_doc.Load(tStreamReader);
+            XmlDocument tXmlDocument = new XmlDocument();
+            tXmlDocument.Load(tStreamReader);
 
             // Select the file-level node from the filename:
-            XmlNode node0 = m_doc.SelectSingleNode("ApplicationProperties");
+            XmlNode node0 = tXmlDocument.SelectSingleNode("ApplicationProperties");
 
             XmlNode node = null;
 
