@@ -697,16 +697,16 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
 			// The field is removed first, so location + delta indexes the shortened list; moving
 			// down by 1 from 2 inserts at 3 in the list without it.
-			CagDecodeField hp = (CagDecodeField)decodeFieldMap.GetList(fieldLevel)[location];
+			CagDecodeField field = (CagDecodeField)decodeFieldMap.GetList(fieldLevel)[location];
 
 			decodeFieldMap.GetList(fieldLevel).RemoveAt( location );
 			if (delta > 0)
 			{
-				decodeFieldMap.GetList(fieldLevel).Insert( location + delta, hp );
+				decodeFieldMap.GetList(fieldLevel).Insert( location + delta, field );
 			}
 			else
 			{
-				decodeFieldMap.GetList(fieldLevel).Insert( location + delta, hp );
+				decodeFieldMap.GetList(fieldLevel).Insert( location + delta, field );
 			}
 		}
 
