@@ -144,7 +144,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 				// hence four slots per port. Example: 3 ports give 12 entries, or 6 name/colour
 				// pairs.
 				string[] colorStrings = new String[portCollectionModel.NumChildrenModels * 4];
-				int nextIndex = (int) 0;
+				int nextIndex = 0;
 				foreach(CagPortModel portModel in portCollectionModel.ChildrenModels) {
                     // Add channel mappings for Port
                     string res = portModel.GetDefaultChannelString(0);

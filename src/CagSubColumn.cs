@@ -26,7 +26,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         {
             // A FieldName child is required. Without one, SelectSingleNode returns null and this
             // throws.
-            m_FieldName = ((XmlNode)CagSubColumnNode.SelectSingleNode("FieldName")).InnerText;
+            m_FieldName = CagSubColumnNode.SelectSingleNode("FieldName").InnerText;
         }
 
         public string FieldName

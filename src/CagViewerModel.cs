@@ -726,7 +726,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				srcArray2.SetValue(srcArray.GetValue(i), 0);
 				Array chnlArray2 = new int[1];
 				chnlArray2.SetValue(srcChanlArray.GetValue(i), 0);
-				CagPortModel portModel = (CagPortModel)m_PortCollectionModel.GetPortModel(Convert.ToInt32(srcArray.GetValue(i)));
+				CagPortModel portModel = m_PortCollectionModel.GetPortModel(Convert.ToInt32(srcArray.GetValue(i)));
 				if (portModel != null)
 				{
 					TimeStamp = portModel.FirstSourceTime;
