@@ -111,7 +111,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 		public void ShallowAssignment(CagChannelColorModel lhs, CagChannelColorModel rhs) {
 			if(lhs != rhs) {
 				lhs.Copy(rhs);
-				base.ShallowAssignment((CagModelBase) lhs, (CagModelBase) rhs);
+				base.ShallowAssignment(lhs, rhs);
 			} // if
 		} // ShallowAssignment
 
@@ -121,7 +121,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
 			if(lhsCast != rhsCast) {
 				lhsCast.Copy(rhsCast);
-				base.ShallowAssignment((CagModelBase) lhsCast, (CagModelBase) rhsCast);
+				base.ShallowAssignment(lhsCast, rhsCast);
 			} // if
 		} // ShallowAssignment
 

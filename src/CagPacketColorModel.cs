@@ -131,7 +131,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             if (lhs != rhs)
             {
                 lhs.Copy(rhs);
-                base.ShallowAssignment((CagModelBase)lhs, (CagModelBase)rhs);
+                base.ShallowAssignment(lhs, rhs);
             }
         }
 

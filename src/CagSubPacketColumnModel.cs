@@ -65,7 +65,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			if(lhs != rhs)
 			{
 				lhs.Copy(rhs);
-				base.ShallowAssignment(lhs as CagModelBase, rhs as CagModelBase);
+				base.ShallowAssignment(lhs, rhs);
 				UpdateObservers(this, new SagSubPacketColumnsChanged());
 			}
 		}
@@ -78,7 +78,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			if(left != right)
 			{
 				left.Copy(right);
-				base.ShallowAssignment(left as CagModelBase, right as CagModelBase);
+				base.ShallowAssignment(left, right);
 				UpdateObservers(this, new SagSubPacketColumnsChanged());
 			}
 		}

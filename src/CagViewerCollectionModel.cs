@@ -169,7 +169,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			if(lhs != rhs)
 			{
 				lhs.Copy(rhs);
-				base.ShallowAssignment(lhs as CagModelBase, rhs as CagModelBase);
+				base.ShallowAssignment(lhs, rhs);
 			}
 		}
 		public override void ShallowAssignment(CagModelBase lhs, CagModelBase rhs)
@@ -181,7 +181,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			if(left != right)
 			{
 				left.Copy(right);
-				base.ShallowAssignment(left as CagModelBase, right as CagModelBase);
+				base.ShallowAssignment(left, right);
 			}
 		}
 
