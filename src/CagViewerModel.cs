@@ -617,8 +617,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		{
 			// The same formula as above but without the clamp. It is its own inverse: with level
 			// 3, transaction level 3 gives row 1, and row 1 gives 3.
-			int eswRowLevel = m_viewerTransactionLevel - transactionLevel + 1;
-			return eswRowLevel;
+			return m_viewerTransactionLevel - transactionLevel + 1;
 		}
 
 		/// <summary>
@@ -660,8 +659,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				foreach (int handle in srcHandleList)
 				{
 					CagPortModel portModel = m_PortCollectionModel.GetPortModel(handle);
-					int activeSrcHandle = portModel.SourceHandle;
-					return activeSrcHandle;
+					return portModel.SourceHandle;
 				}
 			}
 
