@@ -91,8 +91,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 			xmlDoc.LoadXml(SessionParameters);
 
 			string		CategoryPath = "ApplicationParameters/ApplicationModel";
-			XmlNode		Node = xmlDoc.SelectSingleNode(CategoryPath + "/" + ModelName);
-			return Node;
+			return xmlDoc.SelectSingleNode(CategoryPath + "/" + ModelName);
 		}
 
 		public CagChannelColorModel(CagChannelColorModel rhs) : base(rhs) { Copy(rhs); } // CagChannelColorModel

@@ -124,8 +124,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
       XmlDocument xml_doc = new XmlDocument();
       // LoadXml throws XmlException if the application parameters are not well-formed XML.
       xml_doc.LoadXml(ApplicationParameters);
-      XmlNode nodeGlobalViewer = xml_doc.SelectSingleNode(pathToLoadFrom);
-      return nodeGlobalViewer;
+      return xml_doc.SelectSingleNode(pathToLoadFrom);
     }
 
     //========================================================================

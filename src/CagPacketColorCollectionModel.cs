@@ -90,10 +90,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 
 			string applicationPath = "ApplicationParameters/ApplicationModel";
 
-			XmlNode node = xmlApplicationDocument.SelectSingleNode(
+			return xmlApplicationDocument.SelectSingleNode(
 				applicationPath + "/PacketColorCollectionModel");
-
-			return node;
 		}
 
 		public void Copy(CagPacketColorCollectionModel rhs)

@@ -315,8 +315,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         }
         public CagColumn GetColumn(int location)
         {
-            CagColumn cc = m_ColumnList[location] as CagColumn;
-            return cc;
+            return m_ColumnList[location] as CagColumn;
         }
         public void SetColumn(int location, CagColumn cc)
         {
