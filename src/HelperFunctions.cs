@@ -373,7 +373,6 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         /// </summary>
         public static string FormatBytes(double bytes)
         {
-            string outS = "";
             string suffix = " Bytes";
 
             if (bytes < (1024))
@@ -396,9 +395,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
                 suffix = " GBytes";
             }
 
-            outS = bytes.ToString("##0.00") + suffix;
-
-            return outS;
+            return bytes.ToString("##0.00") + suffix;
         }
         //Combine the transaction fields of selected decode fielda and pass the list to Protocol Wrapper.
         public static void GetCombinedTransField(int sourceHandle, int transLevel, CagPacketColumnModel packetColumnModel, IAnalyzerHardware hwPlg, ref int transFieldUpper, ref int transFieldLower)
