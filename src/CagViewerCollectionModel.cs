@@ -445,8 +445,6 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				RemoveAllViewers();
 				foreach (XmlNode ViewerNode in ViewerNodeList)
 				{
-					string viewerName = ViewerNode.SelectSingleNode("ViewerName").InnerText;
-					string protocolName = ViewerNode.SelectSingleNode("ProtocolName").InnerText;
 					this.AddViewer(ViewerNode);
 				}
 				return true;
