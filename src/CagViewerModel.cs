@@ -490,8 +490,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			m_FilterIcon.Clear();
 			foreach (string strIcon in rhs.m_FilterIcon.Keys)
 			{
-				CagFilterIcon temp = rhs.m_FilterIcon[strIcon] as CagFilterIcon;
-				SetFilterIconState(strIcon, temp.bIconPushed, temp.bIconEnabled);
+				CagFilterIcon icon = rhs.m_FilterIcon[strIcon] as CagFilterIcon;
+				SetFilterIconState(strIcon, icon.bIconPushed, icon.bIconEnabled);
 			}
 			m_viewerModeName = rhs.ViewerModeName;
 			m_viewerTransactionLevel = rhs.ViewerTransactionLevel;
@@ -807,8 +807,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			// A new name is added and a known name is updated in place.
 			if (!m_FilterIcon.Contains(strIcon))
 			{
-				CagFilterIcon TempIcon = new CagFilterIcon(bPushed, bEnabled);
-				m_FilterIcon.Add(strIcon, TempIcon);
+				m_FilterIcon.Add(strIcon, new CagFilterIcon(bPushed, bEnabled));
 			}
 			else
 			{
