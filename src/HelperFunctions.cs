@@ -258,19 +258,19 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
             }
             else if (df.FieldString == "Rel. Timestamp")
             {
-                long timestamp, relTimestamp;
-                timestamp = relTimestamp = 0;
+                long baseTimestamp, packetTimestamp;
+                baseTimestamp = packetTimestamp = 0;
                 try
                 {
-                    timestamp = relTimestamp = dp.Timestamp;
+                    baseTimestamp = packetTimestamp = dp.Timestamp;
                     // long.MinValue marks "no previous packet". The difference is then the packet
                     // against itself, so the first row shows 0. Otherwise the value is this
                     // timestamp minus the previous one.
                     if (prevTimeStamp != long.MinValue)
                     {
-                        timestamp = prevTimeStamp;
+                        baseTimestamp = prevTimeStamp;
                     }
-                    val = GetFormattedTimeStr(relTimestamp - timestamp, timeFormat, 0);
+                    val = GetFormattedTimeStr(packetTimestamp - baseTimestamp, timeFormat, 0);
                 }
                 catch (Exception e)
                 {
