@@ -146,15 +146,15 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 				int nextIndex = 0;
 				foreach(CagPortModel portModel in portCollectionModel.ChildrenModels) {
                     // Add channel mappings for Port
-                    string res = portModel.GetDefaultChannelString(0);
-					colorStrings[nextIndex++] = res;
+                    string channelString = portModel.GetDefaultChannelString(0);
+					colorStrings[nextIndex++] = channelString;
                     // GetChannelColor adds a default for unknown channels, so reading this
                     // property can add entries to the map.
-                    colorStrings[nextIndex++] = GetChannelColor(res).ToArgb().ToString();
+                    colorStrings[nextIndex++] = GetChannelColor(channelString).ToArgb().ToString();
                     // Add channel mappings for Port2
-                    res = portModel.GetDefaultChannelString(1);
-					colorStrings[nextIndex++] = res;
-                    colorStrings[nextIndex++] = GetChannelColor(res).ToArgb().ToString();
+                    channelString = portModel.GetDefaultChannelString(1);
+					colorStrings[nextIndex++] = channelString;
+                    colorStrings[nextIndex++] = GetChannelColor(channelString).ToArgb().ToString();
 				} // foreach
 				return String.Join(",", colorStrings);
 			} // get
