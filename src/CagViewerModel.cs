@@ -720,10 +720,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			// Need to loop over all of the sources still.
 			for (int i = 0, upperBoundary = srcArray.Length; i < upperBoundary; i++)
 			{
-				Array srcArray2 = new int[1];
-				srcArray2.SetValue(srcArray.GetValue(i), 0);
-				Array chnlArray2 = new int[1];
-				chnlArray2.SetValue(srcChanlArray.GetValue(i), 0);
+				Array oneSrcArray = new int[1];
+				oneSrcArray.SetValue(srcArray.GetValue(i), 0);
+				Array oneChnlArray = new int[1];
+				oneChnlArray.SetValue(srcChanlArray.GetValue(i), 0);
 				CagPortModel portModel = m_PortCollectionModel.GetPortModel(Convert.ToInt32(srcArray.GetValue(i)));
 				if (portModel != null)
 				{
@@ -740,7 +740,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				// goes on with the next source.
 				try
 				{
-					m_ProtocolWrapper.SearchRecords(srcArray2, chnlArray2, TimeStamp, StartSrc, StartSrcRecord, backwards, SearchHandle, ref DecodedPacketList);
+					m_ProtocolWrapper.SearchRecords(oneSrcArray, oneChnlArray, TimeStamp, StartSrc, StartSrcRecord, backwards, SearchHandle, ref DecodedPacketList);
 				}
 				catch (COMException)
 				{
@@ -755,9 +755,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 					byte[] packageBits = packet.BitStream;
 					byte[] byteArray = new byte[4];
 					int idx = 0;
-					for (int i1 = 0; i1 < 32; i1 += 8)
+					for (int bitOffset = 0; bitOffset < 32; bitOffset += 8)
 					{
-						byteArray[idx++] = GlobalFunctions.BitArrayToByte(packageBits, i1);
+						byteArray[idx++] = GlobalFunctions.BitArrayToByte(packageBits, bitOffset);
 					}
 					grandResultCount += (int)GlobalFunctions.ByteArrayToDWord(byteArray, 0, true);
 				}
