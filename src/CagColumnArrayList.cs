@@ -74,7 +74,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 						{
 							firstDistributions[cagColumn.DistributionID] = index;
 
-							int tIndex = 1;
+							int nextDistributionIndex = 1;
 							int tempIndex = index + 1;
 							for(;tempIndex < (index + numColumnsInDistribution);tempIndex++)
 							{
@@ -82,11 +82,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 								CagColumn tempCagColumn = this[tempIndex] as CagColumn;
 
 								if((tempCagColumn.DistributionID == cagColumn.DistributionID) &&
-									(tempCagColumn.DistributionIndex == tIndex) &&
+									(tempCagColumn.DistributionIndex == nextDistributionIndex) &&
 									( cagColumn.FieldMap.CompareTo( tempCagColumn.FieldMap ) == 0 ))
 								{
 									firstDistributions[cagColumn.DistributionID] = tempIndex;
-									tIndex++;
+									nextDistributionIndex++;
 								}
 								else
 								{
