@@ -91,8 +91,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 			xmlDoc.LoadXml(SessionParameters);
 
 			string		CategoryPath = "ApplicationParameters/ApplicationModel";
-			XmlNode		Node = xmlDoc.SelectSingleNode(CategoryPath + "/" + ModelName);
-			return Node;
+			return xmlDoc.SelectSingleNode(CategoryPath + "/" + ModelName);
 		}
 
 		public CagChannelColorModel(CagChannelColorModel rhs) : base(rhs) { Copy(rhs); } // CagChannelColorModel
@@ -111,7 +110,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 		public void ShallowAssignment(CagChannelColorModel lhs, CagChannelColorModel rhs) {
 			if(lhs != rhs) {
 				lhs.Copy(rhs);
-				base.ShallowAssignment((CagModelBase) lhs, (CagModelBase) rhs);
+				base.ShallowAssignment(lhs, rhs);
 			} // if
 		} // ShallowAssignment
 
@@ -121,7 +120,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 
 			if(lhsCast != rhsCast) {
 				lhsCast.Copy(rhsCast);
-				base.ShallowAssignment((CagModelBase) lhsCast, (CagModelBase) rhsCast);
+				base.ShallowAssignment(lhsCast, rhsCast);
 			} // if
 		} // ShallowAssignment
 
@@ -144,18 +143,18 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 				// hence four slots per port. Example: 3 ports give 12 entries, or 6 name/colour
 				// pairs.
 				string[] colorStrings = new String[portCollectionModel.NumChildrenModels * 4];
-				int nextIndex = (int) 0;
+				int nextIndex = 0;
 				foreach(CagPortModel portModel in portCollectionModel.ChildrenModels) {
                     // Add channel mappings for Port
-                    string res = portModel.GetDefaultChannelString(0);
-					colorStrings[nextIndex++] = res;
+                    string channelString = portModel.GetDefaultChannelString(0);
+					colorStrings[nextIndex++] = channelString;
                     // GetChannelColor adds a default for unknown channels, so reading this
                     // property can add entries to the map.
-                    colorStrings[nextIndex++] = GetChannelColor(res).ToArgb().ToString();
+                    colorStrings[nextIndex++] = GetChannelColor(channelString).ToArgb().ToString();
                     // Add channel mappings for Port2
-                    res = portModel.GetDefaultChannelString(1);
-					colorStrings[nextIndex++] = res;
-                    colorStrings[nextIndex++] = GetChannelColor(res).ToArgb().ToString();
+                    channelString = portModel.GetDefaultChannelString(1);
+					colorStrings[nextIndex++] = channelString;
+                    colorStrings[nextIndex++] = GetChannelColor(channelString).ToArgb().ToString();
 				} // foreach
 				return String.Join(",", colorStrings);
 			} // get
@@ -209,10 +208,10 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication {
 		/// </summary>
 		public void ReadFromXML(XmlNode node_p, CagPortRemappingCollectionModel prcm) {
 			try {
-				XmlNode savedSystemOfInterest = node_p.SelectSingleNode("ChannelColorSaveString");
-				if((savedSystemOfInterest != null) && (savedSystemOfInterest.InnerText != null)) {
+				XmlNode saveStringNode = node_p.SelectSingleNode("ChannelColorSaveString");
+				if((saveStringNode != null) && (saveStringNode.InnerText != null)) {
 					Hashtable prevCCMap = new Hashtable();
-					string[] loadedColorStrings = Regex.Split(savedSystemOfInterest.InnerText, ",");
+					string[] loadedColorStrings = Regex.Split(saveStringNode.InnerText, ",");
 					prevCCMap.Clear();
 					if(loadedColorStrings.Length > 1) {
 						for(int i = 0; i < loadedColorStrings.Length; i+=2) {

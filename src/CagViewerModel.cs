@@ -490,8 +490,8 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			m_FilterIcon.Clear();
 			foreach (string strIcon in rhs.m_FilterIcon.Keys)
 			{
-				CagFilterIcon temp = rhs.m_FilterIcon[strIcon] as CagFilterIcon;
-				SetFilterIconState(strIcon, temp.bIconPushed, temp.bIconEnabled);
+				CagFilterIcon icon = rhs.m_FilterIcon[strIcon] as CagFilterIcon;
+				SetFilterIconState(strIcon, icon.bIconPushed, icon.bIconEnabled);
 			}
 			m_viewerModeName = rhs.ViewerModeName;
 			m_viewerTransactionLevel = rhs.ViewerTransactionLevel;
@@ -617,8 +617,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		{
 			// The same formula as above but without the clamp. It is its own inverse: with level
 			// 3, transaction level 3 gives row 1, and row 1 gives 3.
-			int eswRowLevel = m_viewerTransactionLevel - transactionLevel + 1;
-			return eswRowLevel;
+			return m_viewerTransactionLevel - transactionLevel + 1;
 		}
 
 		/// <summary>
@@ -660,8 +659,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				foreach (int handle in srcHandleList)
 				{
 					CagPortModel portModel = m_PortCollectionModel.GetPortModel(handle);
-					int activeSrcHandle = portModel.SourceHandle;
-					return activeSrcHandle;
+					return portModel.SourceHandle;
 				}
 			}
 
@@ -722,11 +720,11 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			// Need to loop over all of the sources still.
 			for (int i = 0, upperBoundary = srcArray.Length; i < upperBoundary; i++)
 			{
-				Array srcArray2 = new int[1];
-				srcArray2.SetValue(srcArray.GetValue(i), 0);
-				Array chnlArray2 = new int[1];
-				chnlArray2.SetValue(srcChanlArray.GetValue(i), 0);
-				CagPortModel portModel = (CagPortModel)m_PortCollectionModel.GetPortModel(Convert.ToInt32(srcArray.GetValue(i)));
+				Array oneSrcArray = new int[1];
+				oneSrcArray.SetValue(srcArray.GetValue(i), 0);
+				Array oneChnlArray = new int[1];
+				oneChnlArray.SetValue(srcChanlArray.GetValue(i), 0);
+				CagPortModel portModel = m_PortCollectionModel.GetPortModel(Convert.ToInt32(srcArray.GetValue(i)));
 				if (portModel != null)
 				{
 					TimeStamp = portModel.FirstSourceTime;
@@ -742,7 +740,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				// goes on with the next source.
 				try
 				{
-					m_ProtocolWrapper.SearchRecords(srcArray2, chnlArray2, TimeStamp, StartSrc, StartSrcRecord, backwards, SearchHandle, ref DecodedPacketList);
+					m_ProtocolWrapper.SearchRecords(oneSrcArray, oneChnlArray, TimeStamp, StartSrc, StartSrcRecord, backwards, SearchHandle, ref DecodedPacketList);
 				}
 				catch (COMException)
 				{
@@ -757,9 +755,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 					byte[] packageBits = packet.BitStream;
 					byte[] byteArray = new byte[4];
 					int idx = 0;
-					for (int i1 = 0; i1 < 32; i1 += 8)
+					for (int bitOffset = 0; bitOffset < 32; bitOffset += 8)
 					{
-						byteArray[idx++] = GlobalFunctions.BitArrayToByte(packageBits, i1);
+						byteArray[idx++] = GlobalFunctions.BitArrayToByte(packageBits, bitOffset);
 					}
 					grandResultCount += (int)GlobalFunctions.ByteArrayToDWord(byteArray, 0, true);
 				}
@@ -809,8 +807,7 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 			// A new name is added and a known name is updated in place.
 			if (!m_FilterIcon.Contains(strIcon))
 			{
-				CagFilterIcon TempIcon = new CagFilterIcon(bPushed, bEnabled);
-				m_FilterIcon.Add(strIcon, TempIcon);
+				m_FilterIcon.Add(strIcon, new CagFilterIcon(bPushed, bEnabled));
 			}
 			else
 			{
