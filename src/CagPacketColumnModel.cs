@@ -403,9 +403,9 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
         /// Columns whose sources no longer pass validation are dropped once a port change has
         /// finished. All other messages are ignored.
         /// </summary>
-        public void UpdateMVC(object o1, object o2)
+        public void UpdateMVC(object sender, object message)
         {
-            if (o2 is SagPortChangesCompleted)
+            if (message is SagPortChangesCompleted)
             {
                 ValidateSources();
             }

@@ -467,29 +467,29 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 		/// Called when the observable sends an update.
 		/// This method analyzes the args passed to it and determines what has changed.
 		/// </summary>
-		/// <param name="o1"></param>
+		/// <param name="sender"></param>
 		/// The object doing the updating.
-		/// <param name="o2"></param>
+		/// <param name="message"></param>
 		/// The additional args passed by the observable.
 		// ================================================================================
-		public void UpdateMVC(object o1,object o2)
+		public void UpdateMVC(object sender,object message)
 		{
-			if (o2 is SagGlobalUpdate)
+			if (message is SagGlobalUpdate)
 			{
 				InitializeDefaultViewers();
 				return;
 			}
-			if (o2 is SagViewerFilterStateChanged)
+			if (message is SagViewerFilterStateChanged)
 			{
-				UpdateObservers(o1,o2);
+				UpdateObservers(sender,message);
 				return;
 			}
 			// File-originated port changes restore viewers from session parameters, or build
 			// defaults when those parameters are empty; interactive changes always rebuild
 			// defaults.
-			if (o2 is SagPortChangesCompleted)
+			if (message is SagPortChangesCompleted)
 			{
-				if (((SagPortChangesCompleted)o2).FileOriginatedChanges)
+				if (((SagPortChangesCompleted)message).FileOriginatedChanges)
 				{
 					string appParameters = CagApplicationMgr.GetInstance().ApplicationModel.ApplicationParameters;
 					if (appParameters != "")
@@ -514,13 +514,13 @@ namespace Agilent.BRARENIA.SPT.SerialProtocolSuite.Communication
 				}
 				return;
 			}
-			if (o2 is SagChannelSelectionChanged)
+			if (message is SagChannelSelectionChanged)
 			{
-				UpdateObservers(o1,o2);
+				UpdateObservers(sender,message);
 				return;
 			}
 
-			if (o2 is SagAnalyzerAcqDataChanged)
+			if (message is SagAnalyzerAcqDataChanged)
 			{
 				// Special case: viewers get created without a port change
 				// when none exist yet.
